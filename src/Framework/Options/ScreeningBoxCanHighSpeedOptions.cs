@@ -1,0 +1,17 @@
+using LORREVEX.Framework.Remote;
+
+namespace LORREVEX.Framework.Options
+{
+    /// <summary>
+    /// Adds a row count to the line options. It starts at 2.
+    /// </summary>
+    public class ScreeningBoxCanHighSpeedOptions : LineOptions
+    {
+        public double RowsCount { get; set; }
+
+        public ScreeningBoxCanHighSpeedOptions()
+        {
+            RowsCount = 2;
+        }
+    }
+}
