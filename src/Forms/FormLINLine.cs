@@ -161,7 +161,7 @@ namespace LORREVEX.Forms
         }
 
 
-        public override void OpenPort(bool forceReconnect)
+        public override void OpenPort(bool forceReconnect = false)
         {
             // An inactive line reports itself open without touching hardware. PortRead and
             // PortWrite then return "".
@@ -260,7 +260,7 @@ namespace LORREVEX.Forms
             }
         }
 
-        public override string PortRead(TraceLevel traceLevel, string name, string comment, int readTimeout, int count, string endOfString, bool throwTimeOutException, string messageType)
+        public override string PortRead(TraceLevel traceLevel, string name, string comment, int readTimeout = 0, int count = 0, string endOfString = "", bool throwTimeOutException = false, string messageType = "")
         {
             if (!LineOptions.IsActive())
             {
@@ -362,8 +362,8 @@ namespace LORREVEX.Forms
             string name,
             string message,
             string comment,
-            int writeTimeout,
-            string endOfString)
+            int writeTimeout = 0,
+            string endOfString = "")
         {
             // Opens the port on first use. This does nothing if it is already open.
             OpenPort(false);

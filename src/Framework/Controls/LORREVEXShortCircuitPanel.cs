@@ -219,7 +219,7 @@ namespace LORREVEX.Framework.Controls
                 // from failing while the list is being changed.
                 foreach (ShortCircuitMarker shortCircuitMarker in this.shortCircuitMarkers)
                 {
-                    if (shortCircuitMarker.FlashMode != ShortCircuitMarkerFlashingMode.Off)
+                    if (shortCircuitMarker.FlashMode != ShortCircuitMarkerFlashingMode.None)
                     {
                         this.Invalidate();
                         break;

@@ -370,7 +370,7 @@ namespace LORREVEX.Framework.Designer
         {
             if (xmlDocument == null) return null;
 
-            XmlNode xmlNodeToolboxTabCollection = xmlDocument.FirstChild;
+            XmlNode xmlNodeToolboxTabCollection = xmlDocument.DocumentElement;
             if (xmlNodeToolboxTabCollection == null) return null;
 
             XmlNode xmlNodeToolbox = xmlNodeToolboxTabCollection.FirstChild;

@@ -18,12 +18,8 @@ using LORREVEX.Framework.Logger;
 using LORREVEX.Framework.Interface;
 using LORREVEX.Framework.TestManager;
 using LORREVEX.Framework.WinFormsUI.Docking;
-using LORREVEX.Framework.Types;
 using LORREVEX.Framework.Tools;
-using LORREVEX.Framework.Device;
 using LORREVEX.Framework.Visualization;
-using LORREVEX.Framework.Xml.Serialization;
-using LORREVEX.Framework.FunctionBlocks;
 using LORREVEX.Framework.Controls;
 
 using Microsoft.VisualBasic;
@@ -31,7 +27,6 @@ using Microsoft.VisualBasic.CompilerServices;
 using Microsoft.CSharp;
 
 using VelneNo.Editor;
-using VelneNo.Editor.QWDocument;
 
 #endregion
 
@@ -126,7 +121,7 @@ namespace LORREVEX.Framework.Forms
 
                         try
                         {
-                            var references = String.Empty;
+                            var references = "System.dll;System.Core.dll;System.Data.dll;System.Drawing.dll;System.Windows.Forms.dll;System.Xml.dll;" + typeof(Script).Assembly.Location + ";" + Assembly.GetEntryAssembly()?.Location + ";";
                             AddAditionalReferences(ref references);
 
                             // Set assembly file to avoid exception "System.Security.SecurityException: Request for the permission of type 'System.Security.Permissions.SecurityPermission, mscorlib, Version=2.0.3600.0, Culture=neutral, PublicKeyToken=b77a5c561934e089' failed."
@@ -1090,7 +1085,7 @@ namespace LORREVEX.Framework.Forms
                 Logger.Log(GetType().ToString(), LogLevel.Error,
                 new Exception("ScriptEngine.RunScriptByName(name=\"" + name + "\", async=" + async + ", createScript=" + createScript + ", ...)", ex));
 
-                Logger.Log(GetType().ToString(), LogLevel.ErrorTrace, Logger.GetExceptionStackTrace(ex));
+                Logger.Log(GetType().ToString(), LogLevel.ErrorTrace, LORREVEX.Framework.Logger.Logger.GetExceptionStackTrace(ex));
             }
             // False means nothing was invoked or the call failed, unless
             // throwExceptionIfMethodNotFound made it throw inside and that was logged.
@@ -1099,7 +1094,7 @@ namespace LORREVEX.Framework.Forms
 
         public void DebugException(Exception exception)
         {
-            var innerMost = Logger.RemoveTargetInvocationException(exception);
+            var innerMost = LORREVEX.Framework.Logger.Logger.RemoveTargetInvocationException(exception);
             var message = innerMost.Message;
             var stackTrace = innerMost.StackTrace;
             DebugException(message, stackTrace);

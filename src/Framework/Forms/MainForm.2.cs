@@ -8,44 +8,14 @@ using System.Threading;
 using System.Windows.Forms;
 using LORREVEX.Framework.Interface;
 using LORREVEX.Framework.Remoting;
-using LORREVEX.Framework.Resources;
-using LORREVEX.Framework.Extensions;
 
 namespace LORREVEX.Framework.Forms
 {
     using LORREVEX.Framework.Options;
-    using LORREVEX.Framework.Settings;
     using LORREVEX.Framework.UserSettings;
 
     public partial class MainForm : LORREVEXForm, IVirtualInterfaceDataAccessProvider
     {
-        #region Fields
-
-        private List<string> eventList;
-        private bool newEvent;
-        private MenuStrip mainMenuStrip;
-        private readonly List<VirtualInterfaceRegisteredName> registeredNames = new List<VirtualInterfaceRegisteredName>();
-        private readonly List<RemotingInvokeListEntry> remotingInvokeList = new List<RemotingInvokeListEntry>();
-        private bool namesRegistered;
-
-        #endregion
-
-        #region Propserties
-
-        public string CurrentPreset
-        {
-            get { return Settings.Current.Preset.Current; }
-        }
-
-        protected readonly List<LORREVEXForm> LORREVEXForms = new List<LORREVEXForm>();
-
-        /// <summary>
-        /// prog is cast on every access. The property assumes prog holds a Program.
-        /// </summary>
-        public Program Program { get => (Program)prog; }
-
-        #endregion
-
         #region Methodes
 
         #region Public

@@ -7,9 +7,7 @@ using System.Windows.Forms;
 using LORREVEX.Framework.Tools;
 using LORREVEX.Framework.Options;
 using LORREVEX.Framework.UserSettings;
-using LORREVEX.Framework.Forms.Solutions;
-using LORREVEX.Framework.Licenses;
-using LORREVEX.Framework.Test;
+using LORREVEX.Framework.Remoting;
 
 namespace LORREVEX.Framework.Forms
 {

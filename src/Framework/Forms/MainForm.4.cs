@@ -12,24 +12,12 @@ using System.Data;
 using System.Security.Principal;
 using System.Management;
 using LORREVEX.Framework.WinFormsUI.Docking;
-using LORREVEX.Framework.Access;
-using LORREVEX.Framework.Access.Standard;
 using LORREVEX.Framework.Options;
-using LORREVEX.Framework.Options.Standard;
 using LORREVEX.Framework.Interface;
-using LORREVEX.Framework.Interface.Standard;
-using LORREVEX.Framework.Tester;
 using LORREVEX.Framework.Logger;
-using LORREVEX.Framework.Logger.Standard;
-using LORREVEX.Framework.Sequence;
-using LORREVEX.Framework.Variables;
-using LORREVEX.Framework.Scripting;
-using LORREVEX.Framework.Scripting.Standard;
 using LORREVEX.Framework.Remoting;
-using LORREVEX.Framework.Remoting.Standard;
 using LORREVEX.Framework.Tools;
 using LORREVEX.Framework.LogicDesigner;
-using DesignEditor;
 namespace LORREVEX.Framework.Forms
 { 
 	public partial class MainForm: LORREVEXForm, IVirtualInterfaceDataAccessProvider

@@ -14,7 +14,6 @@ using LORREVEX.Framework.UserSettings;
 using LORREVEX.Framework.WinFormsUI.Docking;
 using LORREVEX.Framework.Controls;
 using LORREVEX.RunTime;
-using LORREVEX.Framework.RunTimeExtensions;
 using LORREVEX.Framework.Interface;
 using System.Net.Sockets;
 using System.Xml;
@@ -1306,7 +1305,7 @@ namespace LORREVEX.Framework.Forms
             {
                 for (int i = 0; i < ToolMonitors.Length; i++)
                 {
-                    LORREVEX.RunTime.Tool tool = ToolMonitors[i];
+                    Tool tool = ToolMonitors[i];
                     if (tool != null)
                     {
                         try

@@ -6,6 +6,7 @@ using System.Runtime.Remoting;
 using System.Windows.Forms;
 using LORREVEX.Framework.Logger;
 using LORREVEX.Framework.Options;
+using LORREVEX.Framework.Remoting;
 using LORREVEX.Framework.Tools;
 using LORREVEX.Framework.WinFormsUI.Docking;
 using LORREVEX.RunTime;

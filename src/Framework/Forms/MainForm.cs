@@ -16,16 +16,9 @@ using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Remoting.Channels.Tcp;
 using System.Runtime.Remoting.Channels;
 using LORREVEX.Framework;
-using LORREVEX.Framework.Communication;
-using LORREVEX.Framework.Extensibility;
 using LORREVEX.Framework.Interface;
-using LORREVEX.Framework.Logger.Writer;
 using LORREVEX.Framework.Options;
-using LORREVEX.Framework.Processing;
-using LORREVEX.Framework.Properties;
-using LORREVEX.Framework.Script;
 using LORREVEX.Framework.WinFormsUI.Docking;
-using ProjectLayout;
 using System.Data.OleDb;
 using System.Diagnostics.Eventing.Reader;
 using Application = System.Windows.Forms.Application;
@@ -237,7 +230,7 @@ namespace LORREVEX.Framework.Forms
         if (Logger.TraceVirtualInterface())
           {
           VirtualInterface.AddLogLine(new string[] { name }, Color.Blue, traceInfo);
-          VirtualInterface.AddLogLine(new string[] { Logger.RemoveTargetInvocationException(ex).Message }, Color.Fuchsia, "Exception");
+          VirtualInterface.AddLogLine(new string[] { LORREVEX.Framework.Logger.Logger.RemoveTargetInvocationException(ex).Message }, Color.Fuchsia, "Exception");
           }
 
         // A bare throw keeps the original stack trace and exception type, so callers can still
@@ -690,7 +683,7 @@ namespace LORREVEX.Framework.Forms
       // then returns the result or throws the remote exception here.
       IAsyncResult ar = dlgt.BeginInvoke(toolMonitor, name, null, null);
       Wait(ar);
-      return dlgt.EndInvoke(ar);
+      return (VirtualInterfaceType)dlgt.EndInvoke(ar);
       }
 
     public Tool GetRemoteToolmonitor(string name)
@@ -880,7 +873,7 @@ namespace LORREVEX.Framework.Forms
         if (Logger.TraceVirtualInterface() && !disableTrace)
           {
           VirtualInterface.AddLogLine(new string[] { name }, Color.Blue, traceInfo);
-          VirtualInterface.AddLogLine(new string[] { Logger.RemoveTargetInvocationException(ex).Message }, Color.Fuchsia, "Exception");
+          VirtualInterface.AddLogLine(new string[] { LORREVEX.Framework.Logger.Logger.RemoveTargetInvocationException(ex).Message }, Color.Fuchsia, "Exception");
           }
 
         // The exception is logged and rethrown unchanged.
@@ -1038,7 +1031,7 @@ namespace LORREVEX.Framework.Forms
         if (Logger.TraceVirtualInterface() && !disableTrace)
           {
           VirtualInterface.AddLogLine(new string[] { name }, Color.Blue, traceInfo);
-          VirtualInterface.AddLogLine(new string[] { Logger.RemoveTargetInvocationException(ex).Message }, Color.Fuchsia, "Exception");
+          VirtualInterface.AddLogLine(new string[] { LORREVEX.Framework.Logger.Logger.RemoveTargetInvocationException(ex).Message }, Color.Fuchsia, "Exception");
           }
         throw;
         }

@@ -1,4 +1,3 @@
-using LORREVEX.Framework.Data;
 using LORREVEX.Framework.Interface;
 using LORREVEX.Framework.Options;
 using Microsoft.Win32;

@@ -57,7 +57,12 @@ namespace LORREVEX.Framework.Forms
     /// level where the visualization can don nothing with respect to the dut and 
     /// the main thread due to other weights for the controler
     /// </summary>
-    None
+    None,
+
+    /// <summary>
+    /// level where a pending last error makes every interface call fail until it is cleared
+    /// </summary>
+    Normal
   }
 
   /// <summary>

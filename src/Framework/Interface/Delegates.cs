@@ -1,13 +1,5 @@
 namespace LORREVEX.Framework.Interface
 {
-    public delegate double DoubleDelegate();
-
-    public delegate int IntDelegate();
-
-    public delegate double[] DoubleArrayDelegate();
-
-    public delegate string[] StringArrayDelegate();
-
     // The remote delegates run a call of a tool monitor ("toolMonitor") asynchronously on the
     // main form's thread.
     public delegate int GetInterfaceTypeRemoteDlegate(string toolMonitor, string name);

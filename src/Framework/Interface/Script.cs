@@ -17,6 +17,7 @@ using LORREVEX.Framework.UserSettings;
 using System.Data;
 using System.Collections;
 using LORREVEX.Framework.ScriptReportData;
+using TraceLevel = LORREVEX.Framework.Options.TraceLevel;
 
 namespace LORREVEX.Framework.Interface
 {
@@ -255,7 +256,7 @@ namespace LORREVEX.Framework.Interface
 
         // Interface //
 
-        public LORREVEX.Framework.Forms.Interface Interface { get; set; }
+        public LORREVEX.Framework.Interface.Interface Interface { get; set; }
 
         // Debug //
 

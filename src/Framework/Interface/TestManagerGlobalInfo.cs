@@ -81,7 +81,7 @@ namespace LORREVEX.Framework.Interface
 
             // Roots are tried in this fixed order and the first match wins, so a path under both
             // the language folder and another root is mapped to %LNG%.
-            if ((allowedTestManagerPaths & AllowedTestManagerPaths.LINGUAGE) > 0
+            if ((allowedTestManagerPaths & AllowedTestManagerPaths.LNG) > 0
                 && ToolMonitorGlobalInfo.ReversePathTemplate(path, this.PathLanguage, "%LNG%\\", out resultPath, false))
             {
                 result = resultPath;
@@ -91,17 +91,17 @@ namespace LORREVEX.Framework.Interface
             {
                 result = resultPath;
             }
-            else if ((allowedTestManagerPaths & AllowedTestManagerPaths.SYSTEM) > 0
+            else if ((allowedTestManagerPaths & AllowedTestManagerPaths.SYS) > 0
                 && ToolMonitorGlobalInfo.ReversePathTemplate(path, this.PathSystem, "%SYS%\\", out resultPath, false))
             {
                 result = resultPath;
             }
-            else if ((allowedTestManagerPaths & AllowedTestManagerPaths.AKT_TYP_DATA) > 0
+            else if ((allowedTestManagerPaths & AllowedTestManagerPaths.TYP) > 0
                 && ToolMonitorGlobalInfo.ReversePathTemplate(path, this.PathAktTypData, "%TYP%\\", out resultPath, false))
             {
                 result = resultPath;
             }
-            else if ((allowedTestManagerPaths & AllowedTestManagerPaths.TYP_DATA_ROOT) > 0
+            else if ((allowedTestManagerPaths & AllowedTestManagerPaths.TDR) > 0
                 && ToolMonitorGlobalInfo.ReversePathTemplate(path, this.PathTypDataRoot, "%TDR%\\", out resultPath, false))
             {
                 result = resultPath;
@@ -111,7 +111,7 @@ namespace LORREVEX.Framework.Interface
             {
                 result = resultPath;
             }
-            else if ((allowedTestManagerPaths & AllowedTestManagerPaths.SELF) > 0
+            else if ((allowedTestManagerPaths & AllowedTestManagerPaths.PRG) > 0
                 && ToolMonitorGlobalInfo.ReversePathTemplate(path, this.PathExe, "%PRG%\\", out resultPath, relativePathAllowed))
             {
                 result = resultPath;

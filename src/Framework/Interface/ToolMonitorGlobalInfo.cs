@@ -117,15 +117,15 @@ namespace LORREVEX.Framework.Interface
 
             // Current setup is checked before data and exe paths, so a setup inside the data
             // folder maps to %TMS%.
-            if ((allowedToolMonitorPaths & AllowedToolMonitorPaths.CURRENT_SETUP) > 0 && ReversePathTemplate(path, this.CurrentSetupPath, "%TMS%\\", out resultPath, relativePathAllowed))
+            if ((allowedToolMonitorPaths & AllowedToolMonitorPaths.TMS) > 0 && ReversePathTemplate(path, this.CurrentSetupPath, "%TMS%\\", out resultPath, relativePathAllowed))
             {
                 result = resultPath;
             }
-            else if ((allowedToolMonitorPaths & AllowedToolMonitorPaths.DATA) > 0 && ReversePathTemplate(path, this.DataPath, "%TMD%\\", out resultPath, relativePathAllowed))
+            else if ((allowedToolMonitorPaths & AllowedToolMonitorPaths.TMD) > 0 && ReversePathTemplate(path, this.DataPath, "%TMD%\\", out resultPath, relativePathAllowed))
             {
                 result = resultPath;
             }
-            else if ((allowedToolMonitorPaths & AllowedToolMonitorPaths.SELF) > 0 && ReversePathTemplate(path, this.ExePath, "%TME%\\", out resultPath, relativePathAllowed))
+            else if ((allowedToolMonitorPaths & AllowedToolMonitorPaths.TME) > 0 && ReversePathTemplate(path, this.ExePath, "%TME%\\", out resultPath, relativePathAllowed))
             {
                 result = resultPath;
             }

@@ -131,9 +131,9 @@ namespace LORREVEX.Framework.LogicDesigner
 			}
 			if (flag)
 			{
-				// Starts from the current output Status, which has already had the output invert
-				// applied if InvertOutput is set.
-				bool flag3 = OutputConnector.Status == ConnectorStatus.High;
+				// Starts from the held level before the output invert (InternalStatus). Starting from
+				// Status inverted it twice while the input was unstable, so the output toggled each cycle.
+				bool flag3 = OutputConnector.InternalStatus == ConnectorStatus.High;
 				// Any change in the raw input restarts the stability timer.
 				if (lastStatus != status)
 				{

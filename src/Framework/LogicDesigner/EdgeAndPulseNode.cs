@@ -171,7 +171,7 @@ namespace LORREVEX.Framework.LogicDesigner
 				// While a pulse is running and DisableInputDuringOutput is set, the output is held
 				// High and input changes are not tracked. An edge that happens during the pulse is
 				// therefore seen on the first cycle after the pulse ends.
-				if (DisableInputDuringOutput && OutputHoldTime > 0 && Environment.TickCount - newOutputTime <= OutputHoldTime)
+				if (DisableInputDuringOutput && OutputHoldTime > 0 && (uint)(Environment.TickCount - newOutputTime) <= OutputHoldTime)
 				{
 					OutputConnector.InternalStatus = ConnectorStatus.High;
 					OutputConnector.Status = ((!InvertOutput) ? ConnectorStatus.High : ConnectorStatus.Low);
@@ -183,10 +183,11 @@ namespace LORREVEX.Framework.LogicDesigner
 					return true;
 				}
 				// An edge is recorded whenever the effective level changes. The edge direction is
-				// checked later, after the hold time.
+				// checked later, after the hold time. The first level after an Undefined InitStatus is
+				// no edge; it used to fire a pulse on the first cycle with a constant input.
 				if (lastStatus != ((!flag2) ? ConnectorStatus.Low : ConnectorStatus.High))
 				{
-					newInputValue = true;
+					newInputValue = lastStatus != ConnectorStatus.Undefined;
 					lastTime = Environment.TickCount;
 					lastStatus = ((!flag2) ? ConnectorStatus.Low : ConnectorStatus.High);
 				}
@@ -222,8 +223,10 @@ namespace LORREVEX.Framework.LogicDesigner
 				}
 				// Keeps the output High for OutputHoldTime ms after the trigger. Example: trigger
 				// at tick 5000 with OutputHoldTime = 200 keeps it High through tick 5200. With
-				// OutputHoldTime = 0 the pulse lasts a single cycle.
-				if (OutputHoldTime > 0 && Environment.TickCount - newOutputTime <= OutputHoldTime)
+				// OutputHoldTime = 0 the pulse lasts a single cycle. The difference is read unsigned:
+				// signed, a TickCount past int.MaxValue (25 to 50 days up) minus the initial 0 was
+				// negative and held the output High before any trigger.
+				if (OutputHoldTime > 0 && (uint)(Environment.TickCount - newOutputTime) <= OutputHoldTime)
 				{
 					flag3 = true;
 				}

@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.Windows.Forms;
-using ESysLib;
 using LORREVEX.Framework.Forms;
 using LORREVEX.Framework.LogicDesigner;
 using System.ComponentModel;

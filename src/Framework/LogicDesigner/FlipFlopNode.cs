@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.Windows.Forms;
-using ESysLib;
 using LORREVEX.Framework.Forms;
 using LORREVEX.Framework.LogicDesigner;
 using System;
@@ -84,13 +83,12 @@ namespace LORREVEX.Framework.LogicDesigner
         /// <returns>true if the node was already processed</returns>
         public override bool ProcessCycle()
         {
-            // Both inputs start High, so an unlinked input counts as High (active) in the logic
-            // below; with nothing linked to either pin, set and reset are both High and the type
-            // decides the result.
+            // An unlinked input counts as Low (inactive). It used to count as High, so with only S
+            // linked a High S met an active R and the output never set (FF) or reset (RS-FF).
             bool processed1 = false;
             bool processed2 = false;
-            bool set = true;
-            bool reset = true;
+            bool set = false;
+            bool reset = false;
 
             // Step 1: Set
             InputConnector inputConnector = this.InputConnectors[0];

@@ -1,4 +1,3 @@
-using ESysLib;
 
 namespace LORREVEX.Framework.LogicDesigner
 {

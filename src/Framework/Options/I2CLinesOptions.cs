@@ -3,8 +3,6 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using System;
 using LORREVEX.Framework.Tools;
-using LORREVEX.Framework.Log;
-using LORREVEX.Framework.BusinessProcesses;
 
 namespace LORREVEX.Framework.Options
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using System.ComponentModel;
-using LORREVEX.Framework.LVXIHWCommon;
 using System.Xml.Serialization;
 namespace LORREVEX.Framework.Options
 {

@@ -1,5 +1,3 @@
-using LORREVEX.Framework.Log;
-using LORREVEX.Framework.Library;
 using LORREVEX.Framework.Tools;
 
 
@@ -19,7 +17,7 @@ namespace LORREVEX.Framework.Options
         /// This requires a channel name, a defined transition and non-blank precondition code.
         /// Enabled and IsCompiled do not affect it.
         /// </summary>
-        public bool IsInitialized => !StringTools.IsNullOrWhiteSpace(ChannelName) && StateTransition != StateTransitions.Undefined && !StringTools.IsNullOrWhiteSpace(PreconditionCode);
+        public bool IsInitialized => !StringTools.IsNullOrWhiteSpace(ChannelName) && StateTransition != StateTransitions.Invalid && !StringTools.IsNullOrWhiteSpace(PreconditionCode);
         public bool IsCompiled { get; }
 
         public LockRuleData(string channelName, string precondition, StateTransitions transition, bool enabled, int channelIndex, bool isCompiled)

@@ -1,4 +1,3 @@
-using LORREVEX.Framework.Remote;
 
 namespace LORREVEX.Framework.Options
 {

@@ -1,4 +1,3 @@
-using LORREVEX.Framework.Log;
 using LORREVEX.Framework.Tools;
 
 namespace LORREVEX.Framework.Options

@@ -108,7 +108,7 @@ namespace LORREVEX.Framework.Tools
         /// </summary>
         private static string[] Send(IFirmwareCard firmwareCard, string command, string comment, string response)
         {
-            string[] data = firmwareCard.Send(TraceLevel.Streaming, new string[] { command }, comment, true, response.Length, true);
+            string[] data = firmwareCard.Send(TraceLevel.Streaming, new string[] { command }, comment, true, response.Length, true, true, null);
             for (int i = 0; i < response.Length; i++)
             {
                 if (response[i] != 'X')

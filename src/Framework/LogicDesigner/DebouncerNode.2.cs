@@ -1,0 +1,7 @@
+namespace LORREVEX.Framework.LogicDesigner
+{
+    public partial class DebouncerNode
+    {
+        private const string initTitle = "Debounce";
+    }
+}
