@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using LORREVEX.Framework.Tools;
 using Xunit;
@@ -32,6 +33,24 @@ namespace Lin.Tests
             Assert.Equal(125, Array.IndexOf(row, row.Max()));
             Assert.Equal(Math.Sqrt(0.5), row[125], 6);
             Assert.Equal(1000, FFT.GetBaseFrequency(spectrum, 8192, 10, FFTWindow.FFTWindowType.Rectangular)[0], 3);
+        }
+
+        [Fact]
+        public void AsyncFft_GivesTheSameSpectrumAndFrequencyAsFft()
+        {
+            bool[] sign;
+            var data = Tones(1024, 8192, 1000, 3000);
+            var expected = FFT.RealFFT(data, FFTWindow.FFTWindowType.Hanning, out sign);
+            var actual = ASYNCFFT.RealFFT(data, FFTWindow.FFTWindowType.Hanning, out sign);
+
+            Assert.Equal(Row(expected), Row(actual), new Tolerance());
+            Assert.Equal(1000, ASYNCFFT.GetBaseFrequency(expected, 8192, 10, FFTWindow.FFTWindowType.Hanning)[0], 3);
+        }
+
+        private class Tolerance : IEqualityComparer<double>
+        {
+            public bool Equals(double x, double y) => Math.Abs(x - y) < 1e-9;
+            public int GetHashCode(double obj) => 0;
         }
 
         [Fact]
