@@ -423,9 +423,10 @@ namespace LORREVEX.Framework.Forms
             }
             
             // The interface type name without the instance name gives the namespace suffix, which
-            // is added in upper case.
-            scriptBegin += "using LORREVEX." + abbreviation.ToUpper() + ";" + Environment.NewLine +
-                           Environment.NewLine +
+            // is added in upper case. The framework's own Script type has none.
+            if (abbreviation != String.Empty)
+                scriptBegin += "using LORREVEX." + abbreviation.ToUpper() + ";" + Environment.NewLine;
+            scriptBegin += Environment.NewLine +
                            "namespace LORREVEX" + Environment.NewLine +
                            "{" + Environment.NewLine +
                            "   public partial class UserScript : " + interfaceTypeName + Environment.NewLine +
