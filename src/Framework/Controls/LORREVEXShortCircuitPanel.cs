@@ -571,18 +571,20 @@ namespace LORREVEX.Framework.Controls
                         var myMP = new PointF[] { myP1 };
 
                         // Mapping device to world turns the mouse pixel into range units using the
-                        // transform just built.
-                        e.Graphics.TransformPoints(
-                            CoordinateSpace.World,
-                            CoordinateSpace.Device,
-                            myMP);
+                        // transform just built: its inverse, as libgdiplus has no TransformPoints
+                        // from device to world space.
+                        using (Matrix deviceToWorld = e.Graphics.Transform)
+                        {
+                            deviceToWorld.Invert();
+                            deviceToWorld.TransformPoints(myMP);
+                        }
 
                         x = myMP[0].X;
                         y = myMP[0].Y;
 
                         if (y >= 0 && x >= 0)
                         {
-                            if (y <= this.yRange && x <= this.xRange)
+                            if (y <= myRangeY && x <= myRangeX)
                             {
                                 // The inverse transform undoes the marker rotation and the offset
                                 // so rx/ry are in the marker's own coordinates.
@@ -611,12 +613,13 @@ namespace LORREVEX.Framework.Controls
         private void RetransformPointFromMouseLocation(double tx, double ty, out double rx, out double ry)
         {
             // Each case applies the inverse of the marker transform, e.g. a 90 degree turn is
-            // undone with 270.
+            // undone with 270; the turned frame has the ranges swapped, so those cases pass them
+            // swapped.
             switch (this.rotateFlip)
             {
                 case ShortCircuitRotateFlipType.Rotate90FlipNone:
                 case ShortCircuitRotateFlipType.Rotate270FlipXY:
-                    RotateAndFlipPoint(ref tx, ref ty, ShortCircuitRotateFlipType.Rotate270FlipNone, this.yRange, this.xRange);
+                    RotateAndFlipPoint(ref tx, ref ty, ShortCircuitRotateFlipType.Rotate270FlipNone, this.xRange, this.yRange);
                     break;
                 case ShortCircuitRotateFlipType.Rotate180FlipNone:
                 case ShortCircuitRotateFlipType.RotateNoneFlipXY:
@@ -624,7 +627,7 @@ namespace LORREVEX.Framework.Controls
                     break;
                 case ShortCircuitRotateFlipType.Rotate270FlipNone:
                 case ShortCircuitRotateFlipType.Rotate90FlipXY:
-                    RotateAndFlipPoint(ref tx, ref ty, ShortCircuitRotateFlipType.Rotate90FlipNone, this.yRange, this.xRange);
+                    RotateAndFlipPoint(ref tx, ref ty, ShortCircuitRotateFlipType.Rotate90FlipNone, this.xRange, this.yRange);
                     break;
                 case ShortCircuitRotateFlipType.RotateNoneFlipX:
                 case ShortCircuitRotateFlipType.Rotate180FlipY:
@@ -640,7 +643,7 @@ namespace LORREVEX.Framework.Controls
                     break;
                 case ShortCircuitRotateFlipType.Rotate270FlipX:
                 case ShortCircuitRotateFlipType.Rotate90FlipY:
-                    RotateAndFlipPoint(ref tx, ref ty, ShortCircuitRotateFlipType.Rotate270FlipX, this.yRange, this.xRange);
+                    RotateAndFlipPoint(ref tx, ref ty, ShortCircuitRotateFlipType.Rotate270FlipX, this.xRange, this.yRange);
                     break;
                 case ShortCircuitRotateFlipType.RotateNoneFlipNone:
                 case ShortCircuitRotateFlipType.Rotate180FlipXY:

@@ -130,9 +130,11 @@ namespace LORREVEX.Framework.LockRules
             cp.ReferencedAssemblies.Add("System.dll");
             cp.ReferencedAssemblies.Add("System.Windows.Forms.dll");
             // The generated class derives from ConditionChecker and names MainForm, so both
-            // assemblies must be referenced.
+            // assemblies must be referenced, and the docking library that holds MainForm's base
+            // types.
             cp.ReferencedAssemblies.Add(typeof(ConditionChecker).Assembly.Location);
             cp.ReferencedAssemblies.Add(typeof(MainForm).Assembly.Location);
+            cp.ReferencedAssemblies.Add(typeof(WinFormsUI.Docking.DockContent).Assembly.Location);
             CompilerResults cr = (new CSharpCodeProvider()).CompileAssemblyFromSource(cp, new string[] { code });
             if (cr.Errors.HasErrors)
             {
@@ -177,6 +179,7 @@ namespace LORREVEX.Framework.LockRules
             cp.ReferencedAssemblies.Add("System.Windows.Forms.dll");
             cp.ReferencedAssemblies.Add(typeof(ConditionChecker).Assembly.Location);
             cp.ReferencedAssemblies.Add(typeof(MainForm).Assembly.Location);
+            cp.ReferencedAssemblies.Add(typeof(WinFormsUI.Docking.DockContent).Assembly.Location);
             compileResult = (new CSharpCodeProvider()).CompileAssemblyFromSource(cp, new string[] { code });
             return (!compileResult.Errors.HasErrors);
         }
