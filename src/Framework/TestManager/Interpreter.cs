@@ -265,7 +265,6 @@ namespace LORREVEX.Framework.TestManager
 			// The handler runs synchronously, so the script is consumed before the file is
 			// deleted.
 			step.ExecuteInterpreter(fileName);
-			File.Copy(fileName, "c:\\TEST.IPS", true);
 			File.Delete (fileName);
 
 			// Returns slot 0 as it stands after the run.
