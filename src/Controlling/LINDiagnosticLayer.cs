@@ -96,9 +96,9 @@ namespace LORREVEX.Controlling
                         // start frame.
                         if (dataSize != -1)
                         {
-                            // dataSize counts the SID too, so minus one. Example: 20 bytes, 19
-                            // after the SID, gives ceil((19-5)/6) = 3 CFs.
-                            numberOfCfReceptionFrames = getNeccessarayNumberOfCfFrames(dataSize - 1);
+                            // dataSize counts the SID, as do the first frame's five bytes: 12
+                            // bytes give ceil((12-5)/6) = 2 CFs. A single frame needs none.
+                            numberOfCfReceptionFrames = recData[1] >> 4 == TYPE_SF ? 0 : getNeccessarayNumberOfCfFrames(dataSize);
 
                             recList.Clear();
                             recList.Add(recData);
@@ -345,9 +345,9 @@ namespace LORREVEX.Controlling
             blocksize = 255;
             separationTime = 255;
 
-            flowStatus = (byte)(flowcontrolFrame[0] & 0x0F);
-            blocksize = flowcontrolFrame[1];
-            separationTime = flowcontrolFrame[2];
+            flowStatus = (byte)(flowcontrolFrame[1] & 0x0F);
+            blocksize = flowcontrolFrame[2];
+            separationTime = flowcontrolFrame[3];
         }
 
         protected int GetLengthOfSegmentetFrame(byte nad, byte[] data)
@@ -391,9 +391,8 @@ namespace LORREVEX.Controlling
         {
             byte[] firstFrame = new byte[8];
             firstFrame[0] = nad;
-            firstFrame[1] = (byte)createPci(TYPE_FF, size, 0);
-            // Byte 2 holds the low byte of size plus one for the SID; the high nibble is in the
-            // PCI.
+            firstFrame[1] = (byte)createPci(TYPE_FF, size + 1, 0);
+            // The length counts the SID too: its high nibble is in the PCI, its low byte in byte 2.
             firstFrame[2] = (byte)((size + 1) & 0xFF);
             firstFrame[3] = sid;
 

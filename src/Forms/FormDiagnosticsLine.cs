@@ -92,13 +92,12 @@ namespace LORREVEX.Forms
             byte nad;
             Logging(traceLevel, message, false, true, comment);
             // Splits into at most four parts, so the fourth keeps its spaces and holds the hex
-            // data bytes, e.g. "MyNode SendReceive 22 F1 90". A message with fewer than four parts
-            // throws here.
+            // data bytes, e.g. "MyNode SendReceive 22 F1 90"; a SID-only request has none.
             string[] parts = message.Split(new[] {' '}, 4, StringSplitOptions.RemoveEmptyEntries);
             string sNad = parts[0];
             string mode = parts[1];
             string sPid = parts[2];
-            byte[] data = NumTools.HexStringToByteArray(parts[3], ' ');
+            byte[] data = parts.Length > 3 ? NumTools.HexStringToByteArray(parts[3], ' ') : new byte[0];
 
             LINNode node = nadNodes.FirstOrDefault(node1 => node1.Name == sNad);
 

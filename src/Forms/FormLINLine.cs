@@ -385,10 +385,10 @@ namespace LORREVEX.Forms
             // The ID is parsed as hex here, while the ID setting in SetValue parses decimal. It
             // indexes dlc (64 entries) and simulatedSlaveMap (63 entries).
             byte id = Convert.ToByte(idString, 16);
-            // ID 0x3D always counts as a request, whatever the mode word says: "Send Classic 3D"
-            // is handled and logged as "Request".
+            // ID 0x3D counts as a request unless simulated: "Send Classic 3D" is handled and logged
+            // as "Request", while "Simulate Classic 3D" sets the slave response.
             bool isWriter = lineParts[0] == "Send" && id != 0x3d;
-            bool isReader = lineParts[0] == "Request" || id == 0x3d;
+            bool isReader = lineParts[0] == "Request" || id == 0x3d && lineParts[0] != "Simulate";
             bool isSimulation = lineParts[0] == "Simulate";
             string mode = isWriter ? "Send" : isReader ? "Request" : "Simulate";
             string logMessage = mode + " " + lineParts[1] + " (" + lineParts[2] + ")";
