@@ -68,8 +68,11 @@ namespace LORREVEX.Controlling
         public void DeinitializeSelectEvents()
         {
             nodesDataGridView.SelectionChanged -= NodesListView_SelectedIndexChanged;
+            nodesDataGridView.RowHeaderMouseClick -= NodesListView_SelectedIndexChanged;
             framesDataGridView.SelectionChanged -= FramesListView_SelectedIndexChanged;
+            framesDataGridView.RowHeaderMouseClick -= FramesListView_SelectedIndexChanged;
             signalsDataGridView.SelectionChanged -= SignalsListView_SelectedIndexChanged;
+            signalsDataGridView.RowHeaderMouseClick -= SignalsListView_SelectedIndexChanged;
         }
 
         /// <summary>

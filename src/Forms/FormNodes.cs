@@ -344,10 +344,10 @@ namespace LORREVEX.Forms
                                 
                                 node.Simulate = isSimulated;
 
-                                // The grid is rebuilt so the checkbox shows the new value. This
-                                // path does not raise SimulatedNodeChanged; only a click in the
-                                // grid does.
+                                // The grid is rebuilt so the checkbox shows the new value, and the
+                                // card is told as after a click in the grid.
                                 this.SetNodes(this.linNodes);
+                                this.SimulatedNodeChanged?.Invoke(new SimulationModeEventArgs(node));
                             }
                         } break;
                     case VirtualInterfaceNames.NAD:
