@@ -414,8 +414,8 @@ namespace LORREVEX.Framework.Forms
         {
             Point from = Center(output);
             int middle = from.X + (int)((to.X - from.X) * lineFactor);
-            // While running, a link shows the level it carries: green High, red Low.
-            Color color = !Running ? Color.Black : output.Status == ConnectorStatus.High ? Color.Green : output.Status == ConnectorStatus.Low ? Color.Red : Color.Gray;
+            // While running with ShowStatus (repainted each cycle), a link shows the level it carries: green High, red Low.
+            Color color = !Running || !Config.ShowStatus ? Color.Black : output.Status == ConnectorStatus.High ? Color.Green : output.Status == ConnectorStatus.Low ? Color.Red : Color.Gray;
             using (var pen = new Pen(color, 2f))
             {
                 graphics.DrawLines(pen, new[] { from, new Point(middle, from.Y), new Point(middle, to.Y), to });
