@@ -423,9 +423,10 @@ namespace LORREVEX.Framework.Forms
             }
             
             // The interface type name without the instance name gives the namespace suffix, which
-            // is added in upper case.
-            scriptBegin += "using LORREVEX." + abbreviation.ToUpper() + ";" + Environment.NewLine +
-                           Environment.NewLine +
+            // is added in upper case. The framework's own Script type has none.
+            if (abbreviation != String.Empty)
+                scriptBegin += "using LORREVEX." + abbreviation.ToUpper() + ";" + Environment.NewLine;
+            scriptBegin += Environment.NewLine +
                            "namespace LORREVEX" + Environment.NewLine +
                            "{" + Environment.NewLine +
                            "   public partial class UserScript : " + interfaceTypeName + Environment.NewLine +
@@ -991,6 +992,9 @@ namespace LORREVEX.Framework.Forms
                     {
                         baseTextEditorWasEmpty = false;
                         ConvertOldScript(baseTextEditor, true);
+                        // Typing goes on behind the first typed text, now in the class body.
+                        int bodyLine = GetScriptBegin(true).Split('\n').Length - 1;
+                        baseTextEditor.Position = new Point(baseTextEditor.Lines[bodyLine].Length, bodyLine);
                     }
 
                     ResetMarkedErrors();

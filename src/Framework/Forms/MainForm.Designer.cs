@@ -136,7 +136,8 @@ namespace LORREVEX.Framework.Forms
             contextMenuStrip = new ContextMenuStrip(components);
             contextMenuStrip.Items.Add(showMainMenuToolStripMenuItem);
 
-            dockPanel = new DockPanel {Location = Point.Empty};
+            // Under Mono a right-click does not reach the form through the panel that covers it.
+            dockPanel = new DockPanel {Location = Point.Empty, ContextMenuStrip = contextMenuStrip};
             mainFormBasePanel = new Panel {Dock = DockStyle.Fill};
             mainFormBasePanel.Controls.Add(dockPanel);
             mainFormBasePanel.Resize += (sender, e) => AdjustDockPanelSize();

@@ -1507,7 +1507,7 @@ namespace LORREVEX.Framework.Interface
         /// </summary>
         public void ExecuteUserScriptAsyn(string tool, string methode, object[] parameter)
         {
-            SetEvent(String.Format("{0}.Script.ExecuteUserScriptAsyn.{1}({2})", tool, methode, StringTools.CreateParameterString(parameter)));
+            SetEvent(String.Format("{0}.Script.ExecuteUserScriptAsync.{1}({2})", tool, methode, StringTools.CreateParameterString(parameter)));
         }
 
         public object[] ExecuteUserScript(string methode, object[] parameter)
@@ -1518,7 +1518,7 @@ namespace LORREVEX.Framework.Interface
 
         public void ExecuteUserScriptAsyn(string methode, object[] parameter)
         {
-            SetEvent(String.Format("Script.ExecuteUserScriptAsyn.{0}({1})", methode, StringTools.CreateParameterString(parameter)));
+            SetEvent(String.Format("Script.ExecuteUserScriptAsync.{0}({1})", methode, StringTools.CreateParameterString(parameter)));
         }
 
         /// <summary>

@@ -30,9 +30,10 @@ namespace LORREVEX.Framework.Logger
             levelComboBox.Items.AddRange(Array.ConvertAll((LogLevel[])Enum.GetValues(typeof(LogLevel)), level => (object)level));
             levelComboBox.SelectedIndex = 0;
             levelComboBox.SelectedIndexChanged += (sender, e) => ShowLines((LogLevel)levelComboBox.SelectedItem);
-            var clearButton = new Button { Text = "Clear", Left = 130, Top = 0, Height = levelComboBox.Height };
+            // The button keeps its own height: under Mono a lower one leaves out the label.
+            var clearButton = new Button { Text = "Clear", Left = 130, Top = 0 };
             clearButton.Click += (sender, e) => Clear();
-            var panel = new Panel { Dock = DockStyle.Top, Height = levelComboBox.Height + 2 };
+            var panel = new Panel { Dock = DockStyle.Top, Height = clearButton.Height + 2 };
             panel.Controls.Add(levelComboBox);
             panel.Controls.Add(clearButton);
             Controls.Add(traceView);

@@ -13,8 +13,9 @@ namespace LORREVEX.Framework.Options
     {
         public ScriptEngineOptions()
         {
-            DefaultName = "ScriptEngine";
-            CardName = "Script engine";
+            // Scripts reach the engine's names as "Script.<name>" (Script.ExecuteUserScript).
+            DefaultName = "Script";
+            CardName = "Script";
             Usings = string.Join(Environment.NewLine, new[] { "System", "System.Collections.Generic", "System.Drawing", "System.IO", "System.Text", "System.Threading", "System.Windows.Forms", "LORREVEX.Framework.Interface" });
             References = string.Empty;
             Text = string.Empty;
