@@ -417,7 +417,13 @@ namespace LORREVEX.Framework
                 RemotingProgram.Program = this;
 
                 //Start the application
-                Application.Run();
+                // Under Mono, ExitThread posts its quit message to the main form of the thread's
+                // context, without one to the first UI thread of the process, so a second program
+                // in the process would never end. The form becomes the main form once the loop runs
+                // (set before, the loop would show a form that starts hidden).
+                var context = new ApplicationContext();
+                form.BeginInvoke(new MethodInvoker(() => context.MainForm = form));
+                Application.Run(context);
 
                 //Unset the properties for Remoting
                 RemotingProgram.Program = null;

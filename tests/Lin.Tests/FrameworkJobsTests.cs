@@ -140,9 +140,13 @@ namespace Lin.Tests
                 Click(bench, "Project", "Save");
                 Assert.Contains("Saved bench", File.ReadAllText(file));
 
-                // Reset window positions puts the float window back into the main window.
+                // Reset window positions puts the float window back into the main window; Load
+                // window positions takes them from a setup file.
                 Click(bench, "Project", "Presets", "Reset window positions");
                 Assert.Equal(DockState.Document, bench.Run(() => bench.MainForm.Trace.DockState));
+                bench.Run(() => bench.MainForm.LoadDockContentFromFile(file));
+                Assert.Equal(floatBounds, bench.Run(() => bench.MainForm.Trace.Pane.FloatWindow.Bounds));
+                Click(bench, "Project", "Presets", "Reset window positions");
 
                 bench.Run(() => bench.MainForm.LoadPresetFromFile(file, true));
                 Assert.Equal("Saved bench", bench.Run(() => bench.MainForm.Options.GeneralOptions.ApplicationTitle));
@@ -202,6 +206,7 @@ namespace Lin.Tests
         [Fact]
         public void Project_EncryptedSetupLoadsAgainAndDamagedOrWrongFilesAreReported()
         {
+            string damaged, wrong;
             using (var bench = new LinBench())
             {
                 string encrypted = bench.File("encrypted.xml");
@@ -219,12 +224,17 @@ namespace Lin.Tests
 
                 byte[] data = File.ReadAllBytes(encrypted);
                 data[data.Length - 40] ^= 0xFF;
-                File.WriteAllBytes(bench.File("damaged.xml"), data);
-                File.WriteAllText(bench.File("wrong.xml"), "<Something>not a setup</Something>");
-                foreach (string bad in new[] {"damaged.xml", "wrong.xml"})
+                File.WriteAllBytes(damaged = bench.File("damaged.xml"), data);
+                File.WriteAllText(wrong = bench.File("wrong.xml"), "<Something>not a setup</Something>");
+            }
+
+            // Started on a bad setup, the program says so and goes on with its default setup.
+            foreach (string bad in new[] {damaged, wrong})
+            {
+                using (var bench = new ConfirmingLinBench(bad))
                 {
-                    Assert.ThrowsAny<Exception>(() => bench.Run(() => bench.MainForm.LoadPresetFromFile(bench.File(bad), true)));
-                    Assert.True(bench.Run(() => bench.MainForm.Visible && !bench.MainForm.IsDisposed));
+                    Assert.NotEqual(string.Empty, bench.Run(() => bench.MainForm.GetLastError()));
+                    Assert.True(bench.Run(() => bench.MainForm.Visible));
                 }
             }
         }
@@ -303,6 +313,12 @@ namespace Lin.Tests
                 bench.Interface.SetValue("TraceLevel", "Streaming");
                 bench.Interface.SetValue("LIN 1_Frames.SendFrame", "SeatStatus");
                 WaitFor(() => bench.Run(() => Lines(form.Trace)).Length > 0);
+                bench.Interface.SetValue("TraceLevel", "None");
+                Thread.Sleep(300);
+                int traced = bench.Run(() => Lines(form.Trace)).Length;
+                bench.Interface.SetValue("LIN 1_Frames.SendFrame", "SeatStatus");
+                Thread.Sleep(300);
+                Assert.Equal(traced, bench.Run(() => Lines(form.Trace)).Length);
 
                 bench.Interface.SetValue("LogLevel", "Error");
                 bench.Run(() => form.Logger.Log("Bench", LogLevel.Error, "Bench error"));
@@ -415,6 +431,15 @@ namespace Lin.Tests
         }
 
         /// <summary>
+        /// Adds a project script from the project explorer's context menu and types the text.
+        /// </summary>
+        private static void AddProjectScript(MainForm form, string text)
+        {
+            All(form.ScriptEngine).OfType<ListBox>().First().ContextMenuStrip.Items[0].PerformClick();
+            Editor(form, "Project 1").Text = text;
+        }
+
+        /// <summary>
         /// The editor's Create button compiles the script without running it.
         /// </summary>
         private static void Create<T>(Bench<T> bench) where T : MainForm
@@ -454,14 +479,35 @@ namespace Lin.Tests
                 // A project script is kept in the setup and comes back with it.
                 bench.Run(() =>
                 {
-                    All(form.ScriptEngine).OfType<ListBox>().First().ContextMenuStrip.Items[0].PerformClick();
-                    Editor(form, "Project 1").Text = "public int Three() { return 3; }";
+                    AddProjectScript(form, "public int Three() { return 3; }");
                     form.SavePreset(bench.File("script.xml"), true);
                     form.LoadPresetFromFile(bench.File("script.xml"), true);
                 });
                 Assert.Contains("return 3;", bench.Run(() => Editor(form, "Project 1").Text));
                 Create(bench);
                 Assert.Equal("3", bench.Interface.ExecuteUserScript("Three", ""));
+            }
+        }
+
+        [Fact]
+        public void Script_ProjectScriptsGoToTheExternalScriptFileAndComeBack()
+        {
+            using (var bench = new FrameworkBench(new Program {ExternalSetupFilesSupport = true}))
+            {
+                MainForm form = bench.MainForm;
+                Click(bench, "Script", "Script");
+                bench.Run(() =>
+                {
+                    AddProjectScript(form, "public int Five() { return 5; }");
+                    form.Options.UseExternalScriptFile = true;
+                    form.SavePreset(bench.File("external.xml"), true);
+                });
+                Assert.DoesNotContain("Five", File.ReadAllText(bench.File("external.xml")));
+                Assert.Contains("Five", File.ReadAllText(bench.File("external.Script.xml")));
+                bench.Run(() => form.LoadPresetFromFile(bench.File("external.xml"), true));
+                Click(bench, "Script", "Script");
+                Create(bench);
+                Assert.Equal("5", bench.Interface.ExecuteUserScript("Five", ""));
             }
         }
 
@@ -493,11 +539,7 @@ namespace Lin.Tests
             {
                 MainForm form = bench.MainForm;
                 SetScript(bench, "public int One() { return 1; }");
-                bench.Run(() =>
-                {
-                    All(form.ScriptEngine).OfType<ListBox>().First().ContextMenuStrip.Items[0].PerformClick();
-                    Editor(form, "Project 1").Text = "public int Two()\r\n{\r\n   return x;\r\n}\r\n";
-                });
+                bench.Run(() => AddProjectScript(form, "public int Two()\r\n{\r\n   return x;\r\n}\r\n"));
                 Click(bench, "Script", "Run");
                 Assert.Null(bench.Run(() => form.ScriptEngine.GetScript()));
                 string error = bench.Run(() => Lines(form.ScriptEngine)).First(line => line.Contains("Project script Project 1 line:"));

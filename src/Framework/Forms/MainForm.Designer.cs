@@ -136,8 +136,7 @@ namespace LORREVEX.Framework.Forms
             contextMenuStrip = new ContextMenuStrip(components);
             contextMenuStrip.Items.Add(showMainMenuToolStripMenuItem);
 
-            // Under Mono a right-click does not reach the form through the panel that covers it.
-            dockPanel = new DockPanel {Location = Point.Empty, ContextMenuStrip = contextMenuStrip};
+            dockPanel = new DockPanel {Location = Point.Empty};
             mainFormBasePanel = new Panel {Dock = DockStyle.Fill};
             mainFormBasePanel.Controls.Add(dockPanel);
             mainFormBasePanel.Resize += (sender, e) => AdjustDockPanelSize();
