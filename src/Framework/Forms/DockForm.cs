@@ -15,7 +15,6 @@ namespace LORREVEX.Framework.Forms
     {
         private UserLevel userLevel = UserLevel.Operator;
         private TestMode testMode = TestMode.None;
-        private bool inVisibleChanged;
 
         public DockForm()
         {
@@ -95,28 +94,6 @@ namespace LORREVEX.Framework.Forms
         {
             DockPanel = null;
             base.Deinitialize();
-        }
-
-        /// <summary>
-        /// Under Mono a docked form that becomes visible while its window is still unmapped for a
-        /// zero size sets its bounds from here, which shows it again and calls this again without
-        /// end (stack overflow); the inner call is dropped.
-        /// </summary>
-        protected override void OnVisibleChanged(System.EventArgs e)
-        {
-            if (inVisibleChanged)
-            {
-                return;
-            }
-            inVisibleChanged = true;
-            try
-            {
-                base.OnVisibleChanged(e);
-            }
-            finally
-            {
-                inVisibleChanged = false;
-            }
         }
 
         private void ApplyModes(Control.ControlCollection controls)
