@@ -286,7 +286,7 @@ namespace Lin.Tests
         }
 
         [Fact]
-        public void Events_LoggerTraceVirtualInterfaceGlobalVariablesClearAndCloseAll()
+        public void Events_LoggerTraceVirtualInterfaceClearAndCloseAll()
         {
             using (var bench = new LinBench())
             {
