@@ -992,6 +992,9 @@ namespace LORREVEX.Framework.Forms
                     {
                         baseTextEditorWasEmpty = false;
                         ConvertOldScript(baseTextEditor, true);
+                        // Typing goes on behind the first typed text, now in the class body.
+                        int bodyLine = GetScriptBegin(true).Split('\n').Length - 1;
+                        baseTextEditor.Position = new Point(baseTextEditor.Lines[bodyLine].Length, bodyLine);
                     }
 
                     ResetMarkedErrors();
