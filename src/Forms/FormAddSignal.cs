@@ -343,6 +343,7 @@ namespace LORREVEX.Forms
             // valueNumericUpDown
             // 
             this.valueNumericUpDown.Location = new System.Drawing.Point(377, 28);
+            this.valueNumericUpDown.Maximum = ulong.MaxValue;
             this.valueNumericUpDown.Name = "valueNumericUpDown";
             this.valueNumericUpDown.Size = new System.Drawing.Size(51, 20);
             this.valueNumericUpDown.TabIndex = 14;

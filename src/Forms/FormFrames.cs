@@ -103,8 +103,11 @@ namespace LORREVEX.Forms
       if (currentValue.GetType() != typeof(LINFrame)) return;
 
       if (!reDraw) return;
-      string[] arr = currentValue.ToListBoxItem();
-      framesDataGridView.Rows.Add(arr);
+      // The row gets its values before it is added: under Mono, Rows.Add(values) raises the
+      // selection events, which read the name and sender cells, before it sets them.
+      var newRow = new DataGridViewRow();
+      newRow.CreateCells(framesDataGridView, currentValue.ToListBoxItem());
+      framesDataGridView.Rows.Add(newRow);
       framesDataGridView.Rows[framesDataGridView.Rows.Count - 1].ReadOnly = false;
     }
 
@@ -433,7 +436,8 @@ namespace LORREVEX.Forms
           return;
         }
         frame.CurrentValue = newData;
-        UpdateCurrentValue(frame, false);
+        // The ID-based update also puts the new data into a simulated slave's response.
+        UpdateCurrentValue(frame.ID, newData, false);
         if (FrameChangedByUser != null)
           FrameChangedByUser(this, new EventArgs());
 

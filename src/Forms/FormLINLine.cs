@@ -53,10 +53,10 @@ namespace LORREVEX.Forms
         };
 
         /// <summary>
-        /// Indexed by LIN ID 0..62. True means SetSimulatedSlave switched the card's response on
+        /// Indexed by LIN ID 0..63. True means SetSimulatedSlave switched the card's response on
         /// for that ID.
         /// </summary>
-        readonly bool[] simulatedSlaveMap = new bool[63];
+        readonly bool[] simulatedSlaveMap = new bool[64];
 
         bool logToFile;
         bool logFileAppendMode;
@@ -82,6 +82,9 @@ namespace LORREVEX.Forms
             this.receivedMessagesController = receivedMessagesController;
             allowBaudrateAndLinVersionChange = allowBaudrateAndLINVersionChange;
             InitializeComponent();
+            // The reader thread hands each notification to this window's thread through Invoke,
+            // which needs the window handle also while the window is hidden.
+            CreateHandle();
             SetTypeComboBoxItems(LineOptions.Master ? new string[] { "Send", "Request" } : new string[] { "Simulate" });
             Text = lineOptions.CardName;
             TabText = lineOptions.CardName;
@@ -203,8 +206,8 @@ namespace LORREVEX.Forms
                 throw new Exception("Could not set notification " + status);
             }
 
-            startAutoReadThread();
             isOpen = true;
+            startAutoReadThread();
 
             base.OpenPort(false);
         }
@@ -383,12 +386,12 @@ namespace LORREVEX.Forms
 
             string idString = lineParts[2];
             // The ID is parsed as hex here, while the ID setting in SetValue parses decimal. It
-            // indexes dlc (64 entries) and simulatedSlaveMap (63 entries).
+            // indexes dlc and simulatedSlaveMap (64 entries each).
             byte id = Convert.ToByte(idString, 16);
-            // ID 0x3D always counts as a request, whatever the mode word says: "Send Classic 3D"
-            // is handled and logged as "Request".
+            // ID 0x3D sent by the master always counts as a request: "Send Classic 3D" is handled
+            // and logged as "Request". A slave's "Simulate ... 3D" stays a simulated response.
             bool isWriter = lineParts[0] == "Send" && id != 0x3d;
-            bool isReader = lineParts[0] == "Request" || id == 0x3d;
+            bool isReader = lineParts[0] == "Request" || id == 0x3d && lineParts[0] != "Simulate";
             bool isSimulation = lineParts[0] == "Simulate";
             string mode = isWriter ? "Send" : isReader ? "Request" : "Simulate";
             string logMessage = mode + " " + lineParts[1] + " (" + lineParts[2] + ")";
@@ -650,12 +653,12 @@ namespace LORREVEX.Forms
         }
 
         /// <summary>
-        /// Gives every ID 0..62 an 8-byte zero response with classic checksum, switched off, so
-        /// each ID has a response defined before any later switch-on. ID 63 is not touched.
+        /// Gives every ID 0..63 an 8-byte zero response with classic checksum, switched off, so
+        /// each ID has a response defined before any later switch-on.
         /// </summary>
         private void createSlaves()
         {
-            for (byte id = 0; id < 63; id++)
+            for (byte id = 0; id < 64; id++)
             {
                 byte[] data = new byte[8];
                 byte length = 8;

@@ -85,8 +85,11 @@ namespace LORREVEX.Forms
             }
             currentValues.Add(currentValue);
 
-            var data = currentValue.ToListBoxItem();
-            signalsDataGridView.Rows.Add(data);
+            // The row gets its values before it is added: under Mono, Rows.Add(values) raises the
+            // selection events, which read the name, frame and sender cells, before it sets them.
+            var newRow = new DataGridViewRow();
+            newRow.CreateCells(signalsDataGridView, currentValue.ToListBoxItem());
+            signalsDataGridView.Rows.Add(newRow);
             // A cell is read-only if either its row or its column is, so the column flags set in
             // initilizeHeader still apply.
             signalsDataGridView.Rows[signalsDataGridView.Rows.Count - 1].ReadOnly = false;
@@ -199,7 +202,8 @@ namespace LORREVEX.Forms
 
                 signal.SetCurrentValue(remoteControlValue);
                
-                if (signal.Frame != null) formFrames.UpdateCurrentValue(signal.Frame, false);
+                // The ID-based update also puts the new frame data into a simulated slave's response.
+                if (signal.Frame != null) formFrames.UpdateCurrentValue(signal.Frame.ID, signal.Frame.CurrentValue, false);
             }
             catch (Exception ex)
             {
@@ -344,7 +348,7 @@ namespace LORREVEX.Forms
                         signal.SetCurrentValue(Convert.ToUInt64(value));
                         if (signal.Frame != null)
                         {
-                            formFrames.UpdateCurrentValue(signal.Frame, false);
+                            formFrames.UpdateCurrentValue(signal.Frame.ID, signal.Frame.CurrentValue, false);
                         }
                     }
                     break;

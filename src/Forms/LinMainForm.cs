@@ -67,6 +67,8 @@ namespace LORREVEX.Forms
                 // The editor is created with CanClose false, so it is set true before Close.
                 ldfEditor.CanClose = true;
                 ldfEditor.Close();
+                // The closed editor is disposed; the menu creates a new one.
+                ldfEditor = null;
             }
             if (formLinLines != null)
             {

@@ -108,7 +108,7 @@ namespace LORREVEX.Forms
             this.openToolStripMenuItem.Size = new System.Drawing.Size(152, 22);
             this.openToolStripMenuItem.Text = "Load file...";
 
-            this.openFileDialog.Filter = "\"ldf files (*.ldf)|*.ldf";
+            this.openFileDialog.Filter = "ldf files (*.ldf)|*.ldf";
             // 
             // LinMainForm
             // 

@@ -807,10 +807,10 @@ namespace LINLdfParser
             {
                 LINSignal linSignal = this.Signals[i];
                 // Contains(null) is false, so this loop also removes signals that have no
-                // configured transmitter.
+                // configured transmitter, with an empty node name in the warning.
                 if (!this.Nodes.Contains(linSignal.ConfiguredTransmitter))
                 {
-                    this.Warning("Missing node: " + linSignal.ConfiguredTransmitter.Name);
+                    this.Warning("Missing node: " + linSignal.ConfiguredTransmitter?.Name);
                     this.Signals.RemoveAt(i);
                     i--;
                     this.CheckForMissingSignalsInFrames();
@@ -1401,9 +1401,9 @@ namespace LINLdfParser
                     throw new Exception("Invalid nodes: " + val);
             }
 
-            // The master is added first even when the section had no master line, in which case a
-            // null entry goes into Nodes.
-            this.Nodes.Add(this.MasterNode);
+            // The master is added first; without a master line Nodes holds the slaves only.
+            if (this.MasterNode != null)
+                this.Nodes.Add(this.MasterNode);
             foreach (LINNode node in this.SlaveNodes)
             {
                 this.Nodes.Add(node);

@@ -53,12 +53,12 @@ namespace LORREVEX.Options
                 {
                     if (linesOptions.LineOptions[i].CardName == string.Empty)
                     {
-                        linesOptions.LineOptions[i].CardName = "LIN " + i;
+                        linesOptions.LineOptions[i].CardName = "LIN " + (i + 1);
                     }
 
                     // Page i uses the LDF selection at index i, so that list has to follow the
                     // same order as the lines.
-                    linOptionsControls[i] = new LINOptionsControl(((LinOptionsData)OptionsData).LDFSelectionOptions[i]) { InstanceNumber = i, InstanceName = "LIN " + i };
+                    linOptionsControls[i] = new LINOptionsControl(((LinOptionsData)OptionsData).LDFSelectionOptions[i]) { InstanceNumber = i, InstanceName = "LIN " + (i + 1) };
                     AddOptionsControl(linOptionsControls[i]);
                 }       
             }
