@@ -388,8 +388,8 @@ namespace LORREVEX.Forms
             // The ID is parsed as hex here, while the ID setting in SetValue parses decimal. It
             // indexes dlc and simulatedSlaveMap (64 entries each).
             byte id = Convert.ToByte(idString, 16);
-            // ID 0x3D sent by the master always counts as a request: "Send Classic 3D" is handled
-            // and logged as "Request". A slave's "Simulate ... 3D" stays a simulated response.
+            // ID 0x3D counts as a request unless simulated: "Send Classic 3D" is handled and logged
+            // as "Request", while "Simulate Classic 3D" sets the slave response.
             bool isWriter = lineParts[0] == "Send" && id != 0x3d;
             bool isReader = lineParts[0] == "Request" || id == 0x3d && lineParts[0] != "Simulate";
             bool isSimulation = lineParts[0] == "Simulate";

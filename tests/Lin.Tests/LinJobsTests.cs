@@ -248,8 +248,8 @@ namespace Lin.Tests
             {
                 var i = bench.Interface;
                 // LIN 2 simulates Seat, LIN 1 requests SeatStatus: both windows show the value.
-                Line(i, "LIN 2", "Simulate", "Enhanced", 0x10, "05 06");
                 i.SetValue("LIN 2_Nodes.Simulate.Seat", "1");
+                Line(i, "LIN 2", "Simulate", "Enhanced", 0x10, "05 06");
                 i.SetValue("LIN 1_Frames.SendFrame", "SeatStatus");
                 UntilTrace(i, "LIN 1", "Read\tEnhanced (10) 05 06");
                 Assert.Equal("0506", i.GetString("LIN 1_Frames.GetFrame.SeatStatus"));
@@ -320,8 +320,8 @@ namespace Lin.Tests
             using (var bench = Bench())
             {
                 var i = bench.Interface;
-                Line(i, "LIN 2", "Simulate", "Classic", 0x20, "34 12");
                 i.SetValue("LIN 2_Nodes.Simulate.Mirror", "1");
+                Line(i, "LIN 2", "Simulate", "Classic", 0x20, "34 12");
                 i.SetValue("LIN 1_Frames.SendFrame", "MirrorStatus");
                 Until(() => i.GetValue("LIN 1_Signals.GetSignal.MirrorY") == 0x12);
                 Assert.Equal(0x34, i.GetValue("LIN 1_Signals.GetSignal.MirrorX"));
