@@ -160,7 +160,7 @@ namespace Lin.Tests
         }
 
         [Fact]
-        public void Line_SendRequestSimulateWakeUpSleepAndLogThroughTheWindowAndItsRemoteNames()
+        public void Line_SendRequestSimulateWakeUpSleepAutoReadAndLogThroughTheCardsNames()
         {
             using (var bench = Bench())
             {
