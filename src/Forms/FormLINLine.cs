@@ -58,6 +58,11 @@ namespace LORREVEX.Forms
         /// </summary>
         readonly bool[] simulatedSlaveMap = new bool[64];
 
+        /// <summary>
+        /// The frame last given to SetSimulatedSlave per LIN ID, set again when the port reopens.
+        /// </summary>
+        readonly LINFrame[] simulatedSlaveFrames = new LINFrame[64];
+
         bool logToFile;
         bool logFileAppendMode;
         string logFilePath = "";
@@ -207,6 +212,10 @@ namespace LORREVEX.Forms
             }
 
             isOpen = true;
+            // createSlaves switched every response off, so the simulated slaves answer again.
+            foreach (LINFrame frame in simulatedSlaveFrames)
+                if (frame != null && simulatedSlaveMap[frame.ID])
+                    SetSimulatedSlave(frame);
             startAutoReadThread();
 
             base.OpenPort(false);
@@ -516,11 +525,14 @@ namespace LORREVEX.Forms
 
         public void SetSimulatedSlave(LINFrame linFrame)
         {
-            if (!LineOptions.IsActive() || !isOpen)
+            if (!LineOptions.IsActive())
             {
                 return;
             }
+            // The port opens on its first use, here as for a write.
+            OpenPort();
             byte id = linFrame.ID;
+            simulatedSlaveFrames[id] = linFrame;
             byte[] data = linFrame.CurrentValue;
             byte length = 8;//always has be 8 for setslave to be callable (classic version implies 8 bytes)
             XLDefine.XL_LIN_CalcChecksum calcCRC = linFrame.EnhancedChecksum ?

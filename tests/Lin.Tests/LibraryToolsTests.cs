@@ -84,12 +84,14 @@ namespace Lin.Tests
         [Fact]
         public void FtdiHardware_OpensASimulatedDeviceByIndexSerialDescriptionOrListEntryAndExchangesLines()
         {
+            // Devices other tests attached stay in the list before these two.
+            int attached = FtdiHardware.GetDeviceList().Length;
             Ftdi.AttachSimulatedDevice("FT0001", "Bench Adapter A");
             Ftdi.AttachSimulatedDevice("FT0002", "Bench Adapter B");
             string entry = Assert.Single(FtdiHardware.GetDeviceListAsStrings("Adapter B"));
             Assert.Equal("FT0002 | Bench Adapter B", entry);
 
-            var byIndex = new FtdiHardware(1, 2, 1000, 100, 100, 500);
+            var byIndex = new FtdiHardware(attached + 1, 2, 1000, 100, 100, 500);
             Assert.Equal("FT0002", byIndex.GetSerialNumber());
             byIndex.Send("ping\r\nrest", 0);
             Assert.Equal("ping", byIndex.ReceiveLine("\r\n", true, 0));

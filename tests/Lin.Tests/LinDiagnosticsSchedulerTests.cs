@@ -24,13 +24,14 @@ namespace Lin.Tests
             {
                 var i = bench.Interface;
                 Show(bench, "LIN 1", "LIN 2");
-                // A line's port opens on its first use; setting the slave line's role does that.
-                i.SetValue("LIN 2.IsMaster", "0");
                 Assert.Equal(new[] {"Gateway", "Seat", "Mirror"}, i.GetStringStream("LIN 2_Nodes.GetNodeNames"));
                 Assert.Equal("NOANS", Request(bench, "SeatStatus"));
 
+                // Simulated before the slave line sent anything, and kept when its port reopens.
                 i.SetValue("LIN 2_Nodes.Simulate.Seat", "1");
                 Assert.Equal(1, i.GetValue("LIN 2_Nodes.Simulate.Seat"));
+                Assert.Equal("OK", Request(bench, "SeatStatus"));
+                i.SetValue("LIN 2.IsMaster", "0");
                 Assert.Equal("OK", Request(bench, "SeatStatus"));
                 i.SetValue("LIN 2_Frames.SetFrame.SeatStatus", "42 00");
                 Assert.Equal("OK", Request(bench, "SeatStatus"));
