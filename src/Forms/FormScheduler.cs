@@ -112,9 +112,11 @@ namespace LORREVEX.Forms
 
             if(this.schedules.Count > 0)
             {
-                // With an empty list, no row is selected here.
+                // With an empty list, no row is selected here. The selection event does not come
+                // while the window has no handle, so the first table's elements are listed here.
                 selectionLorrevexListView.Items[0].Selected = true;
                 selectedScheduleIndex = 0;
+                setSchedule(this.schedules[0]);
             }
         }
         #endregion

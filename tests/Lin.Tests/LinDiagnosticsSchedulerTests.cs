@@ -148,17 +148,22 @@ namespace Lin.Tests
             using (var bench = new LinBench())
             {
                 var i = bench.Interface;
-                Show(bench, "LIN 1", "LIN 1_Scheduler");
+                Show(bench, "LIN 1");
+                // The first table of the LDF is selected before the window was ever shown.
+                i.SetEvent("LIN 1_Scheduler.StartOnce");
+                Assert.Equal(4, Quiet(bench).Length);
+
+                Show(bench, "LIN 1_Scheduler");
                 i.SetValue("LIN 1_Scheduler.Select", "Diagnostic");
                 Assert.Equal("Diagnostic", i.GetString("LIN 1_Scheduler.Select"));
                 string[] pass = {"Send Classic (3C) 00 00 00 00 00 00 00 00", "Request Classic (3D) 00 00 00 00 00 00 00 00"};
 
                 i.SetEvent("LIN 1_Scheduler.StartOnce");
                 Assert.Equal("StartOnce", i.GetString("LIN 1_Scheduler.Status"));
-                Assert.Equal(pass, Quiet(bench));
+                Assert.Equal(pass, Quiet(bench).Skip(4));
 
                 i.SetEvent("LIN 1_Scheduler.Start");
-                WaitFor(() => Writes(bench, 0).Length > 6);
+                WaitFor(() => Writes(bench, 0).Length > 10);
                 i.SetEvent("LIN 1_Scheduler.Pause");
                 Assert.Equal("Pause", i.GetString("LIN 1_Scheduler.Status"));
                 int paused = Quiet(bench).Length;
