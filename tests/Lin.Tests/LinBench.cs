@@ -30,6 +30,9 @@ namespace Lin.Tests
         protected void Start(Program program)
         {
             Directory.CreateDirectory(DataPath);
+            // Mono's file dialogs start in the desktop folder when they remember no other and
+            // stop with a message box while it is missing (as on a fresh machine).
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
             program.DataPath = DataPath;
             program.ShowSplashScreen = false;
             Task<MainForm> start = Task.Run(() => program.ThreadedMainLoop());
