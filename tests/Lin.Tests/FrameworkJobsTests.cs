@@ -116,9 +116,9 @@ namespace Lin.Tests
             bench.Run(() => Press(window, button));
         }
 
-        private static void WaitFor(Func<bool> condition)
+        private static void WaitFor(Func<bool> condition, int seconds = 5)
         {
-            for (int i = 0; i < 100 && !condition(); i++)
+            for (int i = 0; i < seconds * 20 && !condition(); i++)
                 Thread.Sleep(50);
             Assert.True(condition());
         }
@@ -161,7 +161,13 @@ namespace Lin.Tests
                     bench.MainForm.Options.GeneralOptions.ApplicationTitle = "Auto-saved";
                     bench.MainForm.TryStartAutoSave();
                 });
-                WaitFor(() => File.Exists(autoSaved) && File.ReadAllText(autoSaved).Contains("Auto-saved"));
+                // The save that loading started may still hold the file: the program then tries
+                // again after ten seconds (and so does this wait while a save writes it).
+                WaitFor(() =>
+                {
+                    try { return File.ReadAllText(autoSaved).Contains("Auto-saved"); }
+                    catch (IOException) { return false; }
+                }, 15);
                 bench.Run(() =>
                 {
                     bench.MainForm.Options.GeneralOptions.ApplicationTitle = "Changed";
