@@ -167,6 +167,20 @@ namespace Lin.Tests
         }
 
         [Fact]
+        public void SerialTelnetSocket_ReportsABadFieldOrAMissingPortWithTheUsageMessage()
+        {
+            // Mono cannot open a pseudo-terminal as a serial port, so only the refusals run here.
+            var socket = new SerialTelnetSocket();
+            var bad = Assert.Throws<Exception>(() => socket.Connect(null, "ttyLinBench; 9600; 8; Q"));
+            Assert.StartsWith("Invalid port parameter, use: PortName; BaudRate;", bad.Message);
+            Assert.IsType<ArgumentException>(bad.InnerException);
+
+            var missing = Assert.Throws<Exception>(() => socket.Connect(null, "/dev/ttyLinBenchMissing; 19200; 8; e; 2; hw"));
+            Assert.IsAssignableFrom<System.IO.IOException>(missing.InnerException);
+            Assert.False(socket.Connected);
+        }
+
+        [Fact]
         public void DynamicCode_CompilesOnceCallsWithParametersAndWritesBackRefParameters()
         {
             var code = new DynamicCode();
