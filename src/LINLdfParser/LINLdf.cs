@@ -1892,19 +1892,24 @@ namespace LINLdfParser
                 sb.Append(attribute.LinProtocolVersion);
                 sb.AppendLine("\";");
 
-                sb.Append(LINLdf.Indent);
-                sb.Append(LINLdf.Indent);
-                sb.Append("configured_NAD = 0x");
-                // X2 formats the stored NAD; a -1 "not given" value would print as eight hex
-                // digits.
-                sb.Append(attribute.ConfiguredNad.ToString("X2"));
-                sb.AppendLine(";");
+                // X2 formats the stored NAD; a -1 "not given" value is left out.
+                if (attribute.ConfiguredNad != -1)
+                {
+                    sb.Append(LINLdf.Indent);
+                    sb.Append(LINLdf.Indent);
+                    sb.Append("configured_NAD = 0x");
+                    sb.Append(attribute.ConfiguredNad.ToString("X2"));
+                    sb.AppendLine(";");
+                }
 
-                sb.Append(LINLdf.Indent);
-                sb.Append(LINLdf.Indent);
-                sb.Append("initial_NAD = 0x");
-                sb.Append(attribute.InitialNad.ToString("X2"));
-                sb.AppendLine(";");
+                if (attribute.InitialNad != -1)
+                {
+                    sb.Append(LINLdf.Indent);
+                    sb.Append(LINLdf.Indent);
+                    sb.Append("initial_NAD = 0x");
+                    sb.Append(attribute.InitialNad.ToString("X2"));
+                    sb.AppendLine(";");
+                }
 
                 sb.Append(LINLdf.Indent);
                 sb.AppendLine("}");

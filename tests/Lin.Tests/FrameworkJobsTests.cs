@@ -257,11 +257,24 @@ namespace Lin.Tests
                         All(dialog).OfType<TextBox>().First(t => (string)t.Tag == "Text:GeneralOptions.ApplicationTitle").Text = "Bench title";
                         All(dialog).OfType<CheckBox>().First(c => (string)c.Tag == "Checked:GeneralOptions.EncryptSetup").Checked = true;
                         All(dialog).OfType<TextBox>().First(t => (string)t.Tag == "Text:GeneralOptions.Password").Text = "pw";
+                        All(dialog).OfType<TextBox>().First(t => (string)t.Tag == "Text:GeneralOptions.RepeatedPassword").Text = "px";
+                    });
+                    // Refused, then unticked: OK keeps the other changes.
+                    Modal(bench, () => Press(dialog, "OK"), "Password configuration", box => Press(bench, box, "OK"));
+                    bench.Run(() => All(dialog).OfType<CheckBox>().First(c => (string)c.Tag == "Checked:GeneralOptions.EncryptSetup").Checked = false);
+                    Modal(bench, () => Press(dialog, "OK"), "Options changed", box => Press(bench, box, "No"));
+                });
+                Assert.StartsWith("Bench title", bench.Run(() => bench.MainForm.Text));
+                Assert.False(bench.Run(() => bench.MainForm.Options.GeneralOptions.EncryptSetup));
+                Modal(bench, () => Menu(bench.MainForm, "Setup", "Options...").PerformClick(), "Options", dialog =>
+                {
+                    bench.Run(() =>
+                    {
+                        All(dialog).OfType<CheckBox>().First(c => (string)c.Tag == "Checked:GeneralOptions.EncryptSetup").Checked = true;
                         All(dialog).OfType<TextBox>().First(t => (string)t.Tag == "Text:GeneralOptions.RepeatedPassword").Text = "pw";
                     });
                     Modal(bench, () => Press(dialog, "OK"), "Options changed", box => Press(bench, box, "No"));
                 });
-                Assert.StartsWith("Bench title", bench.Run(() => bench.MainForm.Text));
                 Assert.True(bench.Run(() => Menu(bench.MainForm, "Setup", "Remote").Checked));
 
                 // Local mode needs the setup password; a wrong one keeps the remote mode.

@@ -79,6 +79,11 @@ namespace Lin.Tests
             LINLdf again = new LINLdf(ldf.ToString());
             Assert.Equal(ldf.Frames.Select(f => f.Name + f.ID + f.Size), again.Frames.Select(f => f.Name + f.ID + f.Size));
             Assert.Equal(ldf.Schedules.SelectMany(s => s.Elements).Select(e => e.Name), again.Schedules.SelectMany(s => s.Elements).Select(e => e.Name));
+
+            // A node without initial_NAD (-1) is written without the line.
+            LINLdf noInitialNad = new LINLdf(BenchLdf.Replace("initial_NAD = 2;", ""));
+            again = new LINLdf(noInitialNad.ToString());
+            Assert.Equal(new[] {"1 1", "2 -1"}, again.LINNodeAttributes.Select(a => a.ConfiguredNad + " " + a.InitialNad));
         }
     }
 }

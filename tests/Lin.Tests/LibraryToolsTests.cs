@@ -160,6 +160,11 @@ namespace Lin.Tests
                 Assert.StartsWith("Firmware update finished.", texts.Last());
                 Assert.Equal(firmware, card.Memory.Take(600));
 
+                byte[] small = firmware.Skip(100).Take(80).ToArray();   // under 100 bytes
+                texts = AnswerMessageBoxes(() => bench.Run(() => FirmwareHelper.UpdateFirmwareFromBuffer(card, small, "201F28XX", "20XX94")));
+                Assert.StartsWith("Firmware update finished.", texts.Last());
+                Assert.Equal(small, card.Memory.Take(80));
+
                 card.DeviceId = "201F3300";
                 texts = AnswerMessageBoxes(() => bench.Run(() => FirmwareHelper.UpdateFirmwareFromBuffer(card, firmware, "201F28XX", "20XX94")));
                 Assert.StartsWith("Firmware update failed.", texts.Last());

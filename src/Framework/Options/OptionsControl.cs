@@ -85,7 +85,7 @@ namespace LORREVEX.Framework.Options
         }
 
         /// <summary>
-        /// Writes every value the user changed back into OptionsData.
+        /// Writes every value changed since it was shown or last written back into OptionsData.
         /// </summary>
         internal void SaveOptions()
         {
@@ -95,6 +95,7 @@ namespace LORREVEX.Framework.Options
                 if (!Equals(value, binding.Shown))
                 {
                     binding.OptionProperty.SetValue(binding.Owner, ConvertTo(value, binding.OptionProperty.PropertyType), null);
+                    binding.Shown = value;
                 }
             }
         }

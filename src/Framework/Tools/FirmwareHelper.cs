@@ -196,8 +196,8 @@ namespace LORREVEX.Framework.Tools
             while (firmwareByteCounter < firmware.Count && !stop)
             {
                 // Verify fills 50–100 % of the bar and writing fills 0–50 %. For a 26400-byte
-                // image, 13200 bytes checked gives 13200/264/2 + 50 = 75.
-                waitDialog.ProgressBar.Value = firmwareByteCounter / ((firmware.Count) / 100) / 2 + 50;
+                // image, 13200 bytes checked gives 13200*50/26400 + 50 = 75.
+                waitDialog.ProgressBar.Value = firmwareByteCounter * 50 / firmware.Count + 50;
                 Application.DoEvents();
 
                 if (subpageCounter == 0)
@@ -246,7 +246,7 @@ namespace LORREVEX.Framework.Tools
             Application.DoEvents();
             while (firmwareBytesCounter < firmware.Count)
             {
-                waitDialog.ProgressBar.Value = firmwareBytesCounter / ((firmware.Count) / 100) / 2;
+                waitDialog.ProgressBar.Value = firmwareBytesCounter * 50 / firmware.Count;
                 Application.DoEvents();
                 // A short final chunk is zero-padded to 66 bytes.
                 int readFirmwareBytes = Math.Min(firmware.Count - firmwareBytesCounter, 66);
