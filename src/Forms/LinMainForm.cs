@@ -84,6 +84,7 @@ namespace LORREVEX.Forms
         protected override void InitializeForms()
         {
             CheckAndSetHardwareGenerallyDisabled();
+            AddFtdiDeviceList();
 
 
             LinOptionsData linOptionsData = (LinOptionsData)Options;

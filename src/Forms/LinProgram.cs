@@ -6,7 +6,7 @@ namespace LORREVEX.Forms
 {
     /// <summary>
     /// The LIN program: the framework's program with the LIN main form, options and options
-    /// dialog.
+    /// dialog, and the framework's optional subsystems switched on.
     /// </summary>
     public class LinProgram : Program
     {
@@ -27,6 +27,14 @@ namespace LORREVEX.Forms
             MainFormType = typeof(LinMainForm);
             OptionsType = typeof(LinOptionsData);
             OptionsDialogType = typeof(LinOptionsDialog);
+            LogicDesignerSupport = true;
+            ClockSupport = true;
+            ToolbarSupport = true;
+            ReportDataSupport = true;
+            ScriptCurveDisplaySupport = true;
+            CurveAnalysisSupport = true;
+            ExternalSetupFilesSupport = true;
+            MenuActionSupport = true;
         }
 
         [STAThread]

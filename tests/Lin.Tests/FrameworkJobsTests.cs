@@ -345,7 +345,7 @@ namespace Lin.Tests
                 bench.Run(() => All(form).OfType<StatusStrip>().First().Items.OfType<ToolStripSplitButton>().First().DropDownItems[0].PerformClick());
                 Assert.Equal(string.Empty, bench.Run(() => form.GetLastError()));
 
-                Click(bench, "Events", "Close all");
+                bench.Interface.SetEvent("MenuAction.Events.Close all");   // a remote click of the menu item
                 Assert.False(bench.Run(() => form.Logger.LogMonitor.Visible || form.Trace.Visible || form.VirtualInterface.Visible));
             }
         }
@@ -511,7 +511,7 @@ namespace Lin.Tests
         [Fact]
         public void Script_ProjectScriptsGoToTheExternalScriptFileAndComeBack()
         {
-            using (var bench = new FrameworkBench(new Program {ExternalSetupFilesSupport = true}))
+            using (var bench = new LinBench())
             {
                 MainForm form = bench.MainForm;
                 Click(bench, "Script", "Script");

@@ -73,7 +73,7 @@ namespace Lin.Tests
     {
         public const string Channel = "LIN Simulator Channel 1;10001;0";
 
-        public LinBench(Action<LinOptionsData> adjust = null, Action<LinProgram> switches = null)
+        public LinBench(Action<LinOptionsData> adjust = null)
         {
             Directory.CreateDirectory(DataPath);
             System.IO.File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "bench.ldf"), File("bench.ldf"));
@@ -83,9 +83,7 @@ namespace Lin.Tests
             options.LDFSelectionOptions = new[] {new LDFSelectionOptions {PathToLDF = File("bench.ldf")}, new LDFSelectionOptions {PathToLDF = File("bench.ldf")}};
             adjust?.Invoke(options);
             options.SaveToFile(File("bench.xml"));
-            var program = new LinProgram(new[] {"", File("bench.xml"), "-noconfirm"});
-            switches?.Invoke(program);
-            Start(program);
+            Start(new LinProgram(new[] {"", File("bench.xml"), "-noconfirm"}));
         }
 
         private static LineOptions Line(string name, bool master)

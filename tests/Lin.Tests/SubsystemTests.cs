@@ -16,7 +16,7 @@ using Xunit;
 namespace Lin.Tests
 {
     /// <summary>
-    /// The program's optional windows, switched on as a program built on the framework does.
+    /// The program's optional windows, which the LIN program switches on.
     /// </summary>
     public class SubsystemTests
     {
@@ -55,7 +55,7 @@ namespace Lin.Tests
             {
                 options.LogicDesignerBaseOptions.NumberDesigners = 1;
                 options.LogicDesignerBaseOptions.LogicDesignerOptions = new[] { designer };
-            }, program => program.LogicDesignerSupport = true))
+            }))
             {
                 LogicDesigner logic = bench.Run(() => bench.MainForm.LogicDesigners.Single());
                 Assert.Contains(logic, bench.Run(() => bench.MainForm.GetLORREVEXForms()));
@@ -89,7 +89,7 @@ namespace Lin.Tests
         [Fact]
         public void Toolbar_ButtonAScriptGetsSendsItsSettingsWhenClicked()
         {
-            using (var bench = new LinBench(options => options.ToolbarOptions.Active = true, program => program.ToolbarSupport = true))
+            using (var bench = new LinBench(options => options.ToolbarOptions.Active = true))
             {
                 Toolbar toolbar = bench.MainForm.ToolbarBase;
                 var button = toolbar.GetToolbarButton("Heat");   // as Script.GetToolbarButton, from the script's thread
@@ -108,7 +108,7 @@ namespace Lin.Tests
         [Fact]
         public void Clock_ShowsTheTime()
         {
-            using (var bench = new LinBench(null, program => program.ClockSupport = true))
+            using (var bench = new LinBench())
             {
                 Clock clock = bench.Run(() => bench.MainForm.GetLORREVEXForms().OfType<Clock>().Single());
                 DateTime shown = DateTime.Parse(bench.Run(() => clock.Controls.OfType<Label>().Single().Text).Replace(Environment.NewLine, " "));
@@ -134,7 +134,7 @@ namespace Lin.Tests
         [Fact]
         public void ReportView_ShowsRegisteredDataUntilCleared()
         {
-            using (var bench = new LinBench(options => options.NumberReportForms = 1, program => program.ReportDataSupport = true))
+            using (var bench = new LinBench(options => options.NumberReportForms = 1))
             {
                 ReportView view = bench.MainForm.ReportView.Single();
                 DataGridView grid = bench.Run(() => view.Controls.OfType<DataGridView>().Single());
@@ -161,7 +161,7 @@ namespace Lin.Tests
         [Fact]
         public void ScriptCurveDisplay_DrawsTheScriptsCurvesAndTheSelectedFilter()
         {
-            using (var bench = new LinBench(null, program => program.ScriptCurveDisplaySupport = true))
+            using (var bench = new LinBench())
             {
                 ScriptCurveDisplay display = bench.MainForm.ScriptCurveDisplay;
                 FilterDisplay filterDisplay = bench.MainForm.ScriptFilterDisplay;
@@ -187,27 +187,11 @@ namespace Lin.Tests
             }
         }
 
-        /// <summary>
-        /// A main form of a program that uses FTDI devices adds the device list.
-        /// </summary>
-        public class FtdiMainForm : LinMainForm
-        {
-            public FtdiMainForm(Program program) : base(program)
-            {
-            }
-
-            protected override void InitializeForms()
-            {
-                base.InitializeForms();
-                AddFtdiDeviceList();
-            }
-        }
-
         [Fact]
         public void DeviceList_ListsTheFtdiDevicesTheDriverReports()
         {
             Ftdi.AttachSimulatedDevice("FT000123", "Bench adapter");
-            using (var bench = new LinBench(null, program => program.MainFormType = typeof(FtdiMainForm)))
+            using (var bench = new LinBench())
             {
                 DeviceList list = bench.Run(() => bench.MainForm.GetLORREVEXForms().OfType<DeviceList>().Single());
                 bench.Run(() => list.Show(bench.MainForm.DockPanel));
