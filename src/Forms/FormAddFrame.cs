@@ -27,6 +27,7 @@ namespace LORREVEX.Forms
         List<string> frameNames;
         List<byte> frameIDs;
         LINFrame currentFrame;
+        bool dataValid = true;
 
 
 
@@ -118,14 +119,16 @@ namespace LORREVEX.Forms
         /// <param name="e">EVENTARGS: ?</param>
         private void defineLorrevexButton_Click(object sender, EventArgs e)
         {
-            // Repeats the name check because FrameName is "" until a valid name is typed. Node and
-            // Data are taken as they stand.
+            // Repeats the name check because FrameName is "" until a valid name is typed. Node is
+            // taken as it stands; Data only if the current text parsed.
             if (FrameName != "" && !(frameNames.Contains(FrameName) && FrameName != currentFrame?.Name))
             {
                 nameLorrevexTextBox.BackColor = Color.White;
                 if (ID != 0xff)
                 {
                     idLorrevexNumericUpDown.BackColor = Color.White;
+
+                    if (!dataValid) { dataLorrevexTextBox.BackColor = Color.IndianRed; return; }
 
                     // Set before Close so the caller can read it once the dialog has returned.
                     WasOKClicked = true;
@@ -228,12 +231,14 @@ namespace LORREVEX.Forms
             try
             {
                 Data = NumTools.HexStringToByteArray(dataLorrevexTextBox.Text);
+                dataValid = true;
 
                 dataLorrevexTextBox.BackColor = Color.White;
             }
             catch
             {
                 // On a parse error, Data keeps the last value that parsed.
+                dataValid = false;
                 dataLorrevexTextBox.Text = text;
 
                 dataLorrevexTextBox.BackColor = Color.IndianRed;

@@ -288,6 +288,10 @@ namespace Lin.Tests
                     Find<TextBox>(add).First(t => t.Name == "nameLorrevexTextBox").Text = "Lamp";
                     Find<NumericUpDown>(add).Single().Value = 0x30;
                     Find<ComboBox>(add).Single().Text = "Gateway";
+                    // Data that is not hex keeps the dialog open.
+                    Find<TextBox>(add).First(t => t.Name == "dataLorrevexTextBox").Text = "AA BQ";
+                    Find<Button>(add).First(b => b.Text == "Define").PerformClick();
+                    Assert.False(((FormAddFrame)add).WasOKClicked);
                     Find<TextBox>(add).First(t => t.Name == "dataLorrevexTextBox").Text = "AA BB";
                     Find<Button>(add).First(b => b.Text == "Define").PerformClick();
                 });
