@@ -222,6 +222,7 @@ namespace LORREVEX.Forms
             {
                 Logger.Log(GetType().ToString(), LogLevel.Error, ex);
                 Logger.Log(GetType().ToString(), LogLevel.ErrorTrace, ex.StackTrace);
+                MessageBox.Show(String.Format("Error saving LDF - file:{0}{0}{1}", Environment.NewLine, ex.Message), "Error saving LDF file", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -240,6 +241,7 @@ namespace LORREVEX.Forms
             {
                 Logger.Log(GetType().ToString(), LogLevel.Error, ex);
                 Logger.Log(GetType().ToString(), LogLevel.ErrorTrace, ex.StackTrace);
+                MessageBox.Show(String.Format("Error saving LDF - file:{0}{0}{1}", Environment.NewLine, ex.Message), "Error saving LDF file", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
