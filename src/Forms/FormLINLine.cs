@@ -283,7 +283,7 @@ namespace LORREVEX.Forms
             string result = string.Empty;
             var linMessages = new List<XLClass.xl_lin_msg>();
             // Drains the receive queue completely, so one notification can yield several frames.
-            while (xlStatus != XLDefine.XL_Status.XL_ERR_QUEUE_IS_EMPTY)
+            while (xlStatus == XLDefine.XL_Status.XL_SUCCESS)
             {
                 XLClass.xl_event receivedEvent = new XLClass.xl_event();
                 xlStatus = vectorDriver.XL_Receive(portHandle, ref receivedEvent);
@@ -958,7 +958,7 @@ namespace LORREVEX.Forms
                         {
                             //rename the old file
                             string basefileNameWithoutExt = System.IO.Path.GetFileNameWithoutExtension(logFilePath);
-                            string renamedFile = logFilePath.Replace(basefileNameWithoutExt, basefileNameWithoutExt + "_" + System.DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss_fff"));
+                            string renamedFile = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(logFilePath), basefileNameWithoutExt + "_" + System.DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss_fff") + System.IO.Path.GetExtension(logFilePath));
                             System.IO.File.Move(logFilePath, renamedFile);
                         }
                         if (!System.IO.File.Exists(logFilePath))
