@@ -162,8 +162,9 @@ namespace LORREVEX.Forms
             {
                 this.Export(null);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(this, ex.Message, "Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
