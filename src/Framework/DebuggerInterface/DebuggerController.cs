@@ -7,7 +7,7 @@ namespace LORREVEX.Framework.DebuggerInterface
     public class DebuggerController
     {
         private DebuggerRemotingInterface debuggerRemotingInterface;
-        private readonly string path = "LORREVEXDebugerAssistant.exe";
+        private readonly string path = "LORREVEXDebuggerAssistant.exe";
 
         public DebuggerController()
         {
@@ -82,13 +82,14 @@ namespace LORREVEX.Framework.DebuggerInterface
             Thread.Sleep(2000);
             // GetObject only builds a proxy; the first remote call, Attach, is where a missing
             // channel would fail.
-            this.debuggerRemotingInterface =
+            var debuggerRemotingInterface =
                 (DebuggerRemotingInterface)Activator.GetObject(
                     typeof(DebuggerRemotingInterface),
                     "ipc://LORREVEX.LORREVEXDebuggerAssistant/DebuggerRemotingInterface");
 
             var processId = Process.GetCurrentProcess().Id;
-            this.debuggerRemotingInterface.Attach(processId);
+            debuggerRemotingInterface.Attach(processId);
+            this.debuggerRemotingInterface = debuggerRemotingInterface;
             this.debuggerRemotingInterface.PrintDebugMessage($"Debugger connected to toolmonitor with pid={processId}");
         }
     }
