@@ -423,20 +423,27 @@ namespace LORREVEX.Framework.Designer
 
                 // Every item searches all loaded assemblies for a type whose full name matches
                 // exactly, and the first match wins. Only assemblies already loaded can match, and
-                // a GetTypes failure in any assembly aborts the whole load through the caller's
-                // catch.
+                // an assembly whose types partly fail to load still offers the types that did load.
                 Assembly[] oAssemblies = AppDomain.CurrentDomain.GetAssemblies();
 
                 for (int i = 0; i < oAssemblies.Length && !bIsTypeFound; i++)
                 {
                     Assembly oAssembly = oAssemblies[i];
-                    Type[] oTypes = oAssembly.GetTypes();
+                    Type[] oTypes;
+                    try
+                    {
+                        oTypes = oAssembly.GetTypes();
+                    }
+                    catch (ReflectionTypeLoadException ex)
+                    {
+                        oTypes = ex.Types;
+                    }
 
                     for (int j = 0; j < oTypes.Length && !bIsTypeFound; j++)
                     {
                         Type oType = oTypes[j];
 
-                        if (oType.FullName == xmlNodeType.InnerXml)
+                        if (oType != null && oType.FullName == xmlNodeType.InnerXml)
                         {
                             // Unlike built-in items, no Name is set here, so the item keeps
                             // whatever default ToolboxItem gives it.
