@@ -244,10 +244,9 @@ namespace LORREVEX.Framework.Forms
                                     if (!query)
                                     {
                                         TimeSpan ValueTimeSpan = (TimeSpan) SetupValue.RawValue;
-                                        // TimeSpan.Seconds is only the seconds component (0 to
-                                        // 59), not the total, so a span of 1 minute 30 seconds
-                                        // yields 30.0, not 90.0.
-                                        value = ValueTimeSpan.Seconds;
+                                        // TimeSpan.TotalSeconds is the whole span in seconds,
+                                        // so a span of 1 minute 30 seconds yields 90.0.
+                                        value = ValueTimeSpan.TotalSeconds;
                                     }
                                 }
                                 else if (SetupValue.RawValue is DateTime)
