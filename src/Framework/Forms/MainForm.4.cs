@@ -1079,9 +1079,8 @@ namespace LORREVEX.Framework.Forms
 				{
                     LogException(new Exception("An error occurred while SafeVoidInvoke, method name =" + method?.Method?.Name + ", args = " + StringTools.Join(",", args), e));
 				}
-				// Unlike the other void overload, this rethrows only when SafeInvoke is below
-				// zero, so Low and Medium levels both swallow the error here.
-				if(SafeInvoke < 0) throw;
+				// As in the other overloads, this rethrows when SafeInvoke is below Medium.
+				if(SafeInvoke < InvokeLevel.Medium) throw;
 			}
 		}
 
