@@ -917,15 +917,14 @@ namespace LORREVEX.Framework.Forms
                                                 else
                                                 {
                                                     Type rt = ret.GetType();
-                                                    // A byte return value matches none of these
-                                                    // branches, nor does any other type not listed, so
-                                                    // only the argument text plus a trailing separator
-                                                    // is produced.
-                                                    if (rt == typeof(double) || rt == typeof(Int32) || rt == typeof(Int16) || rt == typeof(uint) || rt == typeof(UInt16))
+                                                    // A type not listed matches none of these
+                                                    // branches, so only the argument text plus a
+                                                    // trailing separator is produced.
+                                                    if (rt == typeof(double) || rt == typeof(Int32) || rt == typeof(Int16) || rt == typeof(uint) || rt == typeof(UInt16) || rt == typeof(byte))
                                                         retBuilder.Append(Convert.ToString(ret, CultureInfo.InvariantCulture));
                                                     else if (rt == typeof(Boolean))
                                                         retBuilder.Append(((Boolean)ret) ? 1 : 0);
-                                                    else if (rt == typeof(double[]) || rt == typeof(Int32[]) || rt == typeof(Int16[]) || rt == typeof(uint[]) || rt == typeof(UInt16[]))
+                                                    else if (rt == typeof(double[]) || rt == typeof(Int32[]) || rt == typeof(Int16[]) || rt == typeof(uint[]) || rt == typeof(UInt16[]) || rt == typeof(byte[]))
                                                     {
                                                         retBuilder.Append("[");
                                                         Array array2 = ret as Array;
