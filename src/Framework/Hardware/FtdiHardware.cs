@@ -1002,7 +1002,8 @@ namespace LORREVEX.Framework.Hardware
                         {
                             // An asyncLoopCount of zero becomes -1, which the outer loop treats as
                             // repeat forever. It stops only when Clear, ClearOut or a new async
-                            // Send sets asyncSendActive to false, or when a write fails.
+                            // Send sets asyncSendActive to false, when Close sets closing, or when
+                            // a write fails.
                             if (asyncLoopCount == 0)
                                 loopCount = -1;
                             else
@@ -1033,9 +1034,9 @@ namespace LORREVEX.Framework.Hardware
                     }
                     // The flag is read again before every block, so a stop request ends the
                     // current repetition within one block instead of after the whole buffer.
-                    while (loopCount != 0 && asyncSendActive)
+                    while (loopCount != 0 && asyncSendActive && !closing)
                     {
-                        for (int blockCount = 0; blockCount < loopSendBuffer.GetLength(0) && asyncSendActive; blockCount++)
+                        for (int blockCount = 0; blockCount < loopSendBuffer.GetLength(0) && asyncSendActive && !closing; blockCount++)
                         {
                             uint bytesWritten = 0;
                             int bytesToWrite = loopSendBuffer[blockCount].Length;
