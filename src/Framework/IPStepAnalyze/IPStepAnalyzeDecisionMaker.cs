@@ -311,7 +311,7 @@ namespace LORREVEX.Framework.IPStepAnalyze
             Nodes retVal = new Nodes();
             foreach (IpStepNode ipStepNode in GetNodes())
             {
-                if (ipStepNode is Until)
+                if (ipStepNode is WhileDo)
                     break;
                 retVal.Add(ipStepNode);
             }
