@@ -90,6 +90,10 @@ namespace Lin.Tests
             script.BeginAsync("Fail", new VoidDelegate(() => throw new InvalidOperationException("bad")));
             Assert.True(script.WaitAsync("Fail", 1000));
             Assert.Equal("bad", Assert.Throws<InvalidOperationException>(() => script.EndAsync("Fail", 0)).Message);
+
+            // An error raised while EndAsync is already waiting reaches the caller too.
+            script.BeginAsync("Late", new VoidDelegate(() => { Thread.Sleep(100); throw new InvalidOperationException("late"); }));
+            Assert.Equal("late", Assert.Throws<InvalidOperationException>(() => script.EndAsync("Late", 1000)).Message);
         }
 
         [Fact]

@@ -98,9 +98,11 @@ namespace LORREVEX.Framework.Interface
             }
             catch (ThreadAbortException ex)
             {
-                // An abort is only logged; asyncException stays null, so EndAsync afterwards
-                // returns a null result instead of throwing.
+                // An abort is logged and waiters are woken before the abort is re-raised;
+                // asyncException stays null, so EndAsync afterwards returns a null result instead
+                // of throwing.
                 this.parent.Debug(ex.Message);
+                this.manualResetEvent.Set();
             }
             catch (Exception ex)
             {
@@ -119,15 +121,14 @@ namespace LORREVEX.Framework.Interface
 
         public object EndAsync(int millisecondsTimeout)
         {
-            // The error is checked before waiting, so a failure that happens during the wait is
-            // not rethrown; the stale result is returned. Rethrowing here also replaces the
-            // original stack trace.
-            if (this.asyncException != null)
-            {
-                throw this.asyncException;
-            }
+            // The error is checked after waiting, so a failure that happens during the wait is
+            // rethrown. Rethrowing here also replaces the original stack trace.
             if (this.manualResetEvent.WaitOne(millisecondsTimeout, false))
             {
+                if (this.asyncException != null)
+                {
+                    throw this.asyncException;
+                }
                 return this.result;
             }
             else throw new TimeoutException();
