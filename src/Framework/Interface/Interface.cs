@@ -38,12 +38,11 @@ namespace LORREVEX.Framework.Interface
         public ScriptInterface Script { get; private set; }
 
         /// <summary>
-        /// Sets only MainForm; Script stays null unless the instance was built through the MainForm
-        /// constructor.
+        /// Sets MainForm and creates Script from it, as the MainForm constructor does.
         /// </summary>
         public void SetMainForm(MainForm mainForm)
         {
-            MainForm = mainForm;
+            Initialize(mainForm);
         }
 
         public double GetValue(string name)
