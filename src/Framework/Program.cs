@@ -463,7 +463,7 @@ namespace LORREVEX.Framework
             mainThread.Start();
 
             //Wait until the mainwindow is shown
-            while (MainForm == null)
+            while (MainForm == null && mainThread.IsAlive)
             {
                 // Polls every 10 ms. MainForm is assigned only after the startup preset has loaded
                 // or the fallback has run, so the returned form is already set up.
