@@ -45,6 +45,16 @@ namespace Lin.Tests
 
             Assert.Equal(Row(expected), Row(actual), new Tolerance());
             Assert.Equal(1000, ASYNCFFT.GetBaseFrequency(expected, 8192, 10, FFTWindow.FFTWindowType.Hanning)[0], 3);
+
+            // A constant level has no AC part, although rounding makes RMS² slightly below DC².
+            var level = new double[1, 64];
+            for (int i = 0; i < 64; i++)
+                level[0, i] = 0.7;
+            double[] peak, rms, dc, ac, fftAc;
+            ASYNCFFT.CalculatePeakValues(level, out peak, out rms, out dc, out ac);
+            FFT.CalculatePeakValues(level, out peak, out rms, out dc, out fftAc);
+            Assert.Equal(0.0, ac[0]);
+            Assert.Equal(0.0, fftAc[0]);
         }
 
         private class Tolerance : IEqualityComparer<double>

@@ -887,7 +887,7 @@ namespace LORREVEX.Framework.Tools
             rms[channelIndex] = Math.Sqrt(rms[channelIndex] / dataCount);
             dc[channelIndex] = dc[channelIndex] / dataCount;
             var rms2 = rms[channelIndex]; var dc2 = dc[channelIndex];
-            ac[channelIndex] = Math.Sqrt(rms2*rms2 - dc2*dc2);
+            ac[channelIndex] = Math.Sqrt(Math.Max(0.0, rms2*rms2 - dc2*dc2));
         }
 
         /// <summary>

@@ -467,9 +467,9 @@ namespace LORREVEX.Framework.Tools
 				// An empty row gives NaN here because time is zero.
 				rms[line] = Math.Sqrt(rms[line] / time);
 				dc[line] = dc[line] / time;
-				// AC is the square root of RMS² - DC², which gives NaN if rounding makes it
-				// slightly negative.
-				ac[line] = Math.Sqrt(Math.Pow(rms[line], 2.0) - Math.Pow(dc[line], 2.0));
+				// AC is the square root of RMS² - DC², taken as 0 if rounding makes the
+				// difference slightly negative.
+				ac[line] = Math.Sqrt(Math.Max(0.0, Math.Pow(rms[line], 2.0) - Math.Pow(dc[line], 2.0)));
 			}
 		}
 
@@ -959,7 +959,7 @@ namespace LORREVEX.Framework.Tools
 				peak[line] = max[line] - min[line];
 				dc[line] = dc[line] / buffer.Count;
 				rms[line] = Math.Sqrt(rms[line] / buffer.Count);
-				ac[line] = Math.Sqrt(Math.Pow(rms[line], 2.0) - Math.Pow(dc[line], 2.0));
+				ac[line] = Math.Sqrt(Math.Max(0.0, Math.Pow(rms[line], 2.0) - Math.Pow(dc[line], 2.0)));
 			}
 
 		}
