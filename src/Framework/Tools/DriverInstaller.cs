@@ -68,6 +68,7 @@ namespace LORREVEX.Framework.Tools
                 // Keeps the form painted and the UI responsive while this thread waits.
                 System.Windows.Forms.Application.DoEvents();
             }
+            waitForm.Dispose();
         }
 
         private static List<string> GetUSBDeviceIDs()
