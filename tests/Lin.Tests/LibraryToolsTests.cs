@@ -196,6 +196,7 @@ namespace Lin.Tests
             var method = code.BuildMethod("Half(x)", new[] {new DynamicParameter("x", typeof(double))}, "static double Half(double v) { return v / 2; }");
             Assert.Same(method, code.BuildMethod("Half(x)", new[] {new DynamicParameter("x", typeof(double))}, "static double Half(double v) { return v / 2; }"));
             Assert.Equal(4.5, code.Calculate(method, new[] {new DynamicParameter("x", 9.0)}));
+            Assert.Equal(2, code.Calculate("names.Count", new[] {new DynamicParameter("names", new List<string> {"a", "b"})}));
 
             code.SetUsings(new[] {"System", "System.Linq"});
             code.SetReferences(new[] {"System.Core.dll"});

@@ -1,4 +1,5 @@
 using System;
+using System.CodeDom;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.Reflection;
@@ -43,9 +44,9 @@ namespace LORREVEX.Framework.Tools
                 {
                     parms.Append("ref ");
                 }
-                // Type is written through its ToString, so an int parameter named a appears as
-                // "System.Int32 a".
-                parms.Append(p.Type);
+                // Type is written as C# source by the code provider, so an int parameter named a
+                // appears as "int a".
+                parms.Append(new CSharpCodeProvider().GetTypeOutput(new CodeTypeReference(p.Type)));
                 parms.Append(" ");
                 parms.Append(p.Name);
             }
@@ -59,7 +60,7 @@ namespace LORREVEX.Framework.Tools
             }
             // Braces are doubled for string.Format. The extra class code goes inside the class,
             // before the method, e.g. "using System;namespace TestNamespace{public class
-            // TestClass{public static object Test(System.Int32 a){return a+1;}}}".
+            // TestClass{public static object Test(int a){return a+1;}}}".
             return string.Format("{0}namespace {1}{{public class {2}{3}{{{7}public static object {4}({5}){{{6}}}}}}}", usings, Testnamespace, Testclass, basetype, TestMethode, paramDelcaration, code, additonalClassCode);
         }
 
