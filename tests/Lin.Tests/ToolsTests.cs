@@ -73,6 +73,14 @@ namespace Lin.Tests
 
             Assert.True(Goertzel.Calculate(output, 3000, 10000) < Goertzel.Calculate(Row(input), 3000, 10000) / 1000);
             Assert.Equal(1, Goertzel.Calculate(output, 100, 10000) / Goertzel.Calculate(Row(input), 100, 10000), 2);
+
+            // A triangle smoother of order 5 keeps an impulse's peak where it was.
+            var smoother = new FIR();
+            smoother.Setup(10000, new[] {FilterType.SmoothTriangle}, new[,] {{true}}, new[] {0.0}, new[] {0.0}, new[] {5}, new[] {0.0}, 32, FFTWindow.FFTWindowType.Hanning);
+            var impulse = new double[1, 32];
+            impulse[0, 10] = 1;
+            var smoothed = Row(smoother.Filter(impulse, false));
+            Assert.Equal(10, Array.IndexOf(smoothed, smoothed.Max()));
         }
 
         [Fact]

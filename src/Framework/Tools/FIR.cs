@@ -56,6 +56,12 @@ namespace LORREVEX.Framework.Tools
                 int order = smooth.GetLength(1);
                 double[,] smoothed = new double[channelCount, count];
 
+                if (continuesData && lastData != null &&
+                    (lastData.GetLength(0) != channelCount || lastData.GetLength(1) != count))
+                {
+                    lastData = null;
+                }
+
                 for (int ch = 0; ch < channelCount; ch++)
                 {
                     if (smoothActivPerChannel[ch])
@@ -79,9 +85,8 @@ namespace LORREVEX.Framework.Tools
                                     {
                                         if (lastData != null)
                                         {
-                                            // lastData is not checked for size in the smoothing
-                                            // stage, so a block longer than the previous one
-                                            // indexes past its end.
+                                            // History of a different shape was dropped above, so
+                                            // this index stays inside lastData.
                                             sum += lastData[ch, count + j - k] * smooth[ch, k];
                                         }
                                     }
@@ -125,8 +130,11 @@ namespace LORREVEX.Framework.Tools
 
                 dataIn = smoothed;
                 // The stored history is the smoothed signal, so that the filter stage below sees a
-                // continuous smoothed stream.
-                lastData = dataIn;
+                // continuous smoothed stream. With a frequency filter active, that stage stores it.
+                if (!FilterActiv)
+                {
+                    lastData = dataIn;
+                }
             }
 
             if (FilterActiv)
@@ -567,9 +575,9 @@ namespace LORREVEX.Framework.Tools
 
                 smoothOrderMax = Math.Min((int)bufferSize / 2, smoothOrderMax);
 
-                // The kernel is sized for the largest order. Shorter kernels leave zero taps at
-                // their end.
-                smooth = new double[channelCount, 2 * smoothOrderMax - 1];
+                // The kernel is sized for the largest order, and an order above the cap is cut to
+                // it. Shorter kernels leave zero taps at their end.
+                smooth = new double[channelCount, smoothOrderMax];
 
                 for (int i = 0; i < filterCount; i++)
                 {
@@ -581,7 +589,7 @@ namespace LORREVEX.Framework.Tools
                             {
                                 case Tools.FilterType.SmoothRectangle:
                                     {
-                                        int order = filterOrder[i];
+                                        int order = Math.Min(filterOrder[i], smoothOrderMax);
 
                                         // A rectangular kernel of order n has n-1 equal taps of
                                         // 1/(n-1) each. For example, order 5 gives four taps of
@@ -606,7 +614,7 @@ namespace LORREVEX.Framework.Tools
 
                                 case Tools.FilterType.SmoothTriangle:
                                     {
-                                        int order = filterOrder[i];
+                                        int order = Math.Min(filterOrder[i], smoothOrderMax);
 
                                         // The triangle has an odd length 2m+1, with a peak of 0.5
                                         // at the centre and linear sides. For example, order 5
