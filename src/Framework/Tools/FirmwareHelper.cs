@@ -50,7 +50,7 @@ namespace LORREVEX.Framework.Tools
             {
                 try
                 {
-                    FileStream fs = new FileStream(fileName, FileMode.Open);
+                    FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read);
                     byte[] firmware = new byte[fs.Length];
                     fs.Read(firmware, 0, (int)fs.Length);
                     fs.Close();
