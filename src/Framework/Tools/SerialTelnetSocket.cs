@@ -103,10 +103,13 @@ namespace LORREVEX.Framework.Tools
                     if (val.ToLower() == "sw") val = "XOnXOff";
                     serialPort.Handshake = (Handshake)Enum.Parse(typeof(Handshake), val);//Hardware, Software, None
                 }
-                // DTR and RTS are always asserted after the optional fields are set, whatever
-                // handshake was chosen.
+                // DTR is always asserted after the optional fields are set. RTS is asserted too,
+                // unless an RTS handshake controls it.
                 serialPort.DtrEnable = true;
-                serialPort.RtsEnable = true;
+                if (serialPort.Handshake != Handshake.RequestToSend && serialPort.Handshake != Handshake.RequestToSendXOnXOff)
+                {
+                    serialPort.RtsEnable = true;
+                }
                 serialPort.ReadBufferSize = 4096;
                 serialPort.WriteBufferSize = 4096;
                 serialPort.WriteTimeout = 30000;
