@@ -46,6 +46,7 @@ namespace LORREVEX.Framework.Tools
             if (DeviceIoControl(handle, 0x2d4808, IntPtr.Zero, 0, IntPtr.Zero, 0, ref bytesReturned, IntPtr.Zero) == 0)
             {
                 int errorCode = Marshal.GetLastWin32Error();
+                CloseHandle(handle);
                 throw new Exception("Unable to eject drive " + driveLetter + " Error Code = " + errorCode);
             }
             CloseHandle(handle);
