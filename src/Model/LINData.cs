@@ -304,8 +304,9 @@ namespace LORREVEX.Model
             var initValue = InitValue;
             var currentValue = GetCurrentValue();
             var senderName = Sender != null ? Sender.Name : "";
-            // Throws when Frame is null, even though GetCurrentValue allows a null frame.
-            return new[] { Name, Frame.Name, senderName, StartIndex.ToString(), Size.ToString(), initValue.ToString(), currentValue.ToString() };
+            // The frame name is empty when Frame is null, as GetCurrentValue allows a null frame.
+            var frameName = Frame != null ? Frame.Name : "";
+            return new[] { Name, frameName, senderName, StartIndex.ToString(), Size.ToString(), initValue.ToString(), currentValue.ToString() };
         }
 
         #endregion Methods
