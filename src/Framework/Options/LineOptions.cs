@@ -199,37 +199,32 @@ namespace LORREVEX.Framework.Options
         /// </summary>
         public SerailLineMessage[] Messages { get; set; }
 
-        /// <summary>
-        /// These attributes use literals instead of the constants above. If a constant changes,
-        /// update the matching literal too, or values equal to the old default will be saved while
-        /// values equal to the new default will be dropped.
-        /// </summary>
-        [DefaultValue(200)]
+        [DefaultValue(LogPanelHeightDefault)]
         public int LogPanelHeight { get; set; }
 
-        [DefaultValue(80)]
+        [DefaultValue(NameColumnWidthDefault)]
         public int NameColumnWidth { get; set; }
 
-        [DefaultValue(200)]
+        [DefaultValue(ContentColumnWidthDefault)]
         public int ContentColumnWidth { get; set; }
 
-        [DefaultValue(200)]
+        [DefaultValue(CommentColumnWidthDefault)]
         public int CommentColumnWidth { get; set; }
 
-        [DefaultValue(60)]
+        [DefaultValue(AddressColumnWidthDefault)]
         public int AddressColumnWidth { get; set; }
 
-        [DefaultValue(60)]
+        [DefaultValue(LengthColumnWidthDefault)]
         public int LengthColumnWidth { get; set; }
 
         /// <summary>
         /// The ports are decimal, but the default attribute holds an int. Keep numeric defaults
         /// here whole numbers.
         /// </summary>
-        [DefaultValue(5001)]
+        [DefaultValue(LocalPortDefault)]
         public decimal LocalPort { get; set; }
 
-        [DefaultValue(5002)]
+        [DefaultValue(RemotePortDefault)]
         public decimal RemotePort { get; set; }
 
         [DefaultValue("")]
