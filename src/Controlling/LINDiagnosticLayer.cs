@@ -73,7 +73,7 @@ namespace LORREVEX.Controlling
             if (recData[0] != nad) return new DiagnosticsData(diagData, false, fcStatus, blockSize, sepTime);
             // Type 3 in the PCI high nibble is a flow control frame; it bypasses the receive state
             // machine.
-            if (recData.Length > 1 && ((recData[1] & 0xf0) >> 4) == 0x03)
+            if (recData.Length > 1 && ((recData[1] & 0xf0) >> 4) == TYPE_FC)
             {
                 GetFlowControlPCI(recData, out flowStatusByte, out blockSizeByte, out sepTimeByte);
                 fcStatus = flowStatusByte;
@@ -359,13 +359,13 @@ namespace LORREVEX.Controlling
             if (data[0] != nad) return length;
             type = ((data[1] & 0xF0) >> 4);
 
-            if (type == 0x01)
+            if (type == TYPE_FF)
             {
                 // First frame length has 12 bits: low nibble of the PCI is the high part, byte 2
                 // the low part. Example: PCI 0x10, byte 0x14 gives 20.
                 length = ((data[1] & 0x0F) << 8) | data[2];
             }
-            else if (type == 0x00)
+            else if (type == TYPE_SF)
             {
                 length = data[1] & 0x0F;
             }

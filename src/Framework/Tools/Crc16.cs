@@ -15,7 +15,7 @@ namespace LORREVEX.Framework.Tools
                 {
                     if (((crc ^ value) & 1) != 0)
                     {
-                        crc = (ushort)((crc >> 1) ^ 0xa001);
+                        crc = (ushort)((crc >> 1) ^ polynomial);
                     }
                     else
                     {

@@ -15,7 +15,7 @@ namespace LORREVEX.Framework.Tools
                 {
                     if (((crc ^ value) & 0x8000) != 0)
                     {
-                        crc = (ushort)((crc << 1) ^ 0x1021);
+                        crc = (ushort)((crc << 1) ^ poly);
                     }
                     else
                     {

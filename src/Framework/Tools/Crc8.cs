@@ -15,7 +15,7 @@ namespace LORREVEX.Framework.Tools
                 {
                     if ((crc & 0x80) != 0)
                     {
-                        crc = (ushort)((crc << 1) ^ 0x2f);
+                        crc = (ushort)((crc << 1) ^ poly);
                     }
                     else
                     {

@@ -12,26 +12,26 @@ namespace LORREVEX.Framework.Tools
         public static void EjectDrive(char driveLetter)
         {
             string filename = @"\\.\" + driveLetter + ":";
-            IntPtr handle = CreateFile(filename, 0x80000000, 0, IntPtr.Zero, 3, 0, IntPtr.Zero);
+            IntPtr handle = CreateFile(filename, GenericRead, 0, IntPtr.Zero, OpenExisting, 0, IntPtr.Zero);
             if (handle.ToInt32() == -1)
             {
                 System.Threading.Thread.Sleep(500);
-                handle = CreateFile(filename, 0x80000000, 0, IntPtr.Zero, 3, 0, IntPtr.Zero);
+                handle = CreateFile(filename, GenericRead, 0, IntPtr.Zero, OpenExisting, 0, IntPtr.Zero);
                 if (handle.ToInt32() == -1)
                 {
                     System.Threading.Thread.Sleep(500);
-                    handle = CreateFile(filename, 0x80000000, 0, IntPtr.Zero, 3, 0, IntPtr.Zero);
+                    handle = CreateFile(filename, GenericRead, 0, IntPtr.Zero, OpenExisting, 0, IntPtr.Zero);
                     if (handle.ToInt32() == -1)
                     {
                         System.Threading.Thread.Sleep(500);
-                        handle = CreateFile(filename, 0x80000000, 0, IntPtr.Zero, 3, 0, IntPtr.Zero);
+                        handle = CreateFile(filename, GenericRead, 0, IntPtr.Zero, OpenExisting, 0, IntPtr.Zero);
                         if (handle.ToInt32() == -1)
                         {
                             System.Threading.Thread.Sleep(500);
-                            handle = CreateFile(filename, 0x80000000, 0, IntPtr.Zero, 3, 0, IntPtr.Zero);
+                            handle = CreateFile(filename, GenericRead, 0, IntPtr.Zero, OpenExisting, 0, IntPtr.Zero);
                             if (handle.ToInt32() == -1)
                             {
-                                handle = CreateFile(filename, 0x80000000, 3, IntPtr.Zero, 3, 0, IntPtr.Zero);
+                                handle = CreateFile(filename, GenericRead, ShareRead | ShareWrite, IntPtr.Zero, OpenExisting, 0, IntPtr.Zero);
                             }
                         }
                     }
@@ -43,7 +43,7 @@ namespace LORREVEX.Framework.Tools
                 throw new Exception("Unable to open drive " + driveLetter + " Error Code = " + errorCode);
             }
             int bytesReturned = 0;
-            if (DeviceIoControl(handle, 0x2d4808, IntPtr.Zero, 0, IntPtr.Zero, 0, ref bytesReturned, IntPtr.Zero) == 0)
+            if (DeviceIoControl(handle, IoctlStorageEjectMedia, IntPtr.Zero, 0, IntPtr.Zero, 0, ref bytesReturned, IntPtr.Zero) == 0)
             {
                 int errorCode = Marshal.GetLastWin32Error();
                 CloseHandle(handle);
