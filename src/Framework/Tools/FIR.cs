@@ -51,16 +51,18 @@ namespace LORREVEX.Framework.Tools
             int channelCount = dataIn.GetLength(0);
             int count = dataIn.GetLength(1);
 
+            // A non-continuous block must not borrow history. History from a block of a different
+            // shape is dropped, because the index count + j - k would point outside it.
+            if (!continuesData || (lastData != null &&
+                (lastData.GetLength(0) != channelCount || lastData.GetLength(1) != count)))
+            {
+                lastData = null;
+            }
+
             if (SmoothActiv)
             {
                 int order = smooth.GetLength(1);
                 double[,] smoothed = new double[channelCount, count];
-
-                if (continuesData && lastData != null &&
-                    (lastData.GetLength(0) != channelCount || lastData.GetLength(1) != count))
-                {
-                    lastData = null;
-                }
 
                 for (int ch = 0; ch < channelCount; ch++)
                 {
@@ -85,8 +87,8 @@ namespace LORREVEX.Framework.Tools
                                     {
                                         if (lastData != null)
                                         {
-                                            // History of a different shape was dropped above, so
-                                            // this index stays inside lastData.
+                                            // History of a different shape was dropped at the
+                                            // start, so this index stays inside lastData.
                                             sum += lastData[ch, count + j - k] * smooth[ch, k];
                                         }
                                     }
@@ -140,25 +142,6 @@ namespace LORREVEX.Framework.Tools
             if (FilterActiv)
             {
                 int order = coefficients.GetLength(1);
-
-                // A non-continuous block must not borrow history. History from a block of a
-                // different shape is dropped, because the index count + j - k would point outside
-                // it.
-                if (!continuesData)
-                {
-                    lastData = null;
-                }
-                else
-                {
-                    if (lastData != null)
-                    {
-                        if (lastData.GetLength(0) != channelCount ||
-                            lastData.GetLength(1) != count)
-                        {
-                            lastData = null;
-                        }
-                    }
-                }
 
                 double[,] dataOut = new double[channelCount, count];
 
