@@ -33,6 +33,7 @@ namespace LORREVEX.Framework.Tools
         private string BuildCodeToCompile(string code, DynamicParameter[] parameters, Type baseClass, string additonalClassCode)
         {
             StringBuilder parms = new StringBuilder();
+            CSharpCodeProvider codeProvider = new CSharpCodeProvider();
             for (int i = 0; i < parameters.Length; i++)
             {
                 DynamicParameter p = parameters[i];
@@ -46,7 +47,7 @@ namespace LORREVEX.Framework.Tools
                 }
                 // Type is written as C# source by the code provider, so an int parameter named a
                 // appears as "int a".
-                parms.Append(new CSharpCodeProvider().GetTypeOutput(new CodeTypeReference(p.Type)));
+                parms.Append(codeProvider.GetTypeOutput(new CodeTypeReference(p.Type)));
                 parms.Append(" ");
                 parms.Append(p.Name);
             }
