@@ -137,6 +137,23 @@ namespace Lin.Tests
                 HoldControlKey(false);
                 form.Dispose();
             }
+
+            // Layout None: the 100 x 100 range covers the image at its own size; a click-added
+            // marker takes the mouse position while the position is not shown.
+            var image = new Bitmap(100, 100);
+            using (Graphics graphics = Graphics.FromImage(image))
+            {
+                graphics.Clear(Color.Blue);
+            }
+            var plain = new MousePanel {Size = new Size(400, 400), BackColor = Color.White, BackgroundImage = image, BackgroundImageLayout = ImageLayout.None, AddMarkerViaMouseClick = true, FlashInterval = 0};
+            plain.ShortCircuitMarkers.Add(new ShortCircuitMarker {X = 75, Y = 75, Width = 10, Height = 10, MarkerType = ShortCircuitMarkerType.Rectangle, FillColor = Color.Red, BorderColor = Color.Red});
+            Bitmap none = Draw(plain);
+            Assert.Equal(Color.Blue.ToArgb(), none.GetPixel(25, 25).ToArgb());
+            Assert.Equal(Color.White.ToArgb(), none.GetPixel(200, 200).ToArgb());
+            Assert.Equal(Color.Red.ToArgb(), none.GetPixel(75, 75).ToArgb());
+            plain.MoveMouse(40, 60);
+            Draw(plain);
+            Assert.Equal(new PointF(40, 60), plain.Mouse);
         }
 
         private class InvariantUpDown : LORREVEXNumericUpDownInvariant

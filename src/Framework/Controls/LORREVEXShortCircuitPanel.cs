@@ -70,7 +70,7 @@ namespace LORREVEX.Framework.Controls
                 this.Focus();
 
                 // A marker is added only on a left click while Shift, Control and Alt are all
-                // held, and rx/ry come from the last paint that showed the mouse position.
+                // held, and rx/ry come from the last paint with the mouse over the image.
                 if (this.addMarkerViaMouseClick && ModifierKeys == (Keys.Shift | Keys.Control | Keys.Alt))
                 {
                     if (this.showMouseLocation || this.addMarkerViaMouseClick)
@@ -495,9 +495,13 @@ namespace LORREVEX.Framework.Controls
                     case ImageLayout.None:
                     case ImageLayout.Tile:
                         {
-                            // For None and Tile no range scale is applied, so one range unit
-                            // equals the full image size.
+                            // For None and Tile the range box maps onto the image at its own size;
+                            // without an image one range unit stays one pixel.
                             e.Graphics.ScaleTransform(imageWith, imageHeight);
+                            if (myImage != null)
+                            {
+                                e.Graphics.ScaleTransform((float)(1d / myRangeX), (float)(1d / myRangeY));
+                            }
                             break;
                         }
                     case ImageLayout.Zoom:
@@ -554,6 +558,10 @@ namespace LORREVEX.Framework.Controls
                 if (myImage != null)
                 {
                     e.Graphics.DrawImage(myImage, new RectangleF(0, 0, (float)myRangeX, (float)myRangeY));
+                    if (myImage != this.backgroundImage)
+                    {
+                        myImage.Dispose();
+                    }
                 }
 
                 // Markers are drawn with the unswapped ranges; RotateAndFlipPoint swaps them
@@ -562,7 +570,7 @@ namespace LORREVEX.Framework.Controls
 
                 if (this.mouseInControl)
                 {
-                    if (this.showMouseLocation)
+                    if (this.showMouseLocation || this.addMarkerViaMouseClick)
                     {
                         double x = this.mouseLocation.X;
                         double y = this.mouseLocation.Y;
@@ -593,9 +601,12 @@ namespace LORREVEX.Framework.Controls
                                 //Retransformiert
                                 e.Graphics.ResetTransform();
 
-                                using (var myBrush = new SolidBrush(this.ForeColor))
+                                if (this.showMouseLocation)
                                 {
-                                    e.Graphics.DrawString($"X: {rx:0.00}; Y: {ry:0.00}", this.Font, myBrush, (float)this.ClientRectangle.Width, (float)this.ClientRectangle.Height, new StringFormat { Alignment = StringAlignment.Far, LineAlignment = StringAlignment.Far });
+                                    using (var myBrush = new SolidBrush(this.ForeColor))
+                                    {
+                                        e.Graphics.DrawString($"X: {rx:0.00}; Y: {ry:0.00}", this.Font, myBrush, (float)this.ClientRectangle.Width, (float)this.ClientRectangle.Height, new StringFormat { Alignment = StringAlignment.Far, LineAlignment = StringAlignment.Far });
+                                    }
                                 }
                             }
                         }
